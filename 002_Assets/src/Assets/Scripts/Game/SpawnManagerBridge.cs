@@ -1,0 +1,1290 @@
+using UnityEngine;
+using System.Collections;
+using System.Collections.Generic;
+
+// class includes spawning objects and RandomizeRoads, also includes WallTap stuff
+public class SpawnManagerBridge : MonoBehaviour {
+
+	private GameObject[] roadPrefabs;
+    private Roads[] roads;
+    private List<int> roadIndexes;
+    private const float commonObstaclesBound = 13f;
+    [SerializeField]
+    private LevelSettings[] soLevelSettings;
+    private LevelSettings levelSettings;
+    public Transform roadPos;
+    private int currentRoad, nextRoad;
+    private float begin;
+    
+    private GameObject[] obstaclePrefabs;
+    private GameObject[] obstacles, obstaclesCollect, obstaclesAvoid;
+    private List<GameObject> levelObstacles;
+    private int currentObstacle;
+    private float beginObstacle;
+    private int obstacleDistance;
+
+    private float startWallTapObstaclesOffset, finishWallTapObstacleOffset;
+    private GameObject pillarLeftPrefab, pillarRightPrefab;
+    private GameObject[] pillars;
+    private float beginPillar;
+
+    private GameObject turn360Prefab, turn360;
+    private float beginTurn360;
+
+    [SerializeField]
+    private GameObject coinPrefab;
+    private GameObject[] coins;
+    private float beginCoin;
+
+    [SerializeField]
+    private GameObject secretCarObstaclePrefab;
+    private GameObject secretCarObstacle;
+    private bool setSectetCarObstacle;
+
+    private GameObject currentCar;
+    private Vector3 carSpawnPosition = new Vector3(0, 0.53f, 0);
+    private GameObject shieldPrefab, hidingPrefab;
+    private GameObject[] powerUps;
+    private int firstPowerUp, secondPowerUp, firstPowerUpPosition, secondPowerUpPosition;
+    private bool setFirstPowerUp, setSecondPowerUp;
+
+    private bool hasMagnet;
+    private float ratio;
+
+    bool isWallTapWin, is360, isPillar, isAvoidanceLevel;
+    int limitObstaclesCount, limitPillarCount;
+    int random;
+
+    [SerializeField]
+    private int coinChance;
+
+    [Header("Elements Spawn Settings")]
+    [Header("Wall Tap")]
+    [SerializeField]
+    private int wallTapRandomDelay, currentWallTapRandomDelay;
+
+    [Header("360")]
+    [SerializeField]
+    private int turn360Delay, currentTurn360Delay;
+
+    [Header("Ball")]
+    [SerializeField]
+    private int ballDelay, currentBallDelay;
+
+    // Bools and ints for showing first tutorials
+    private bool isGameStartedFirstTime, isTutorial360, isShowntutorial360, isFirstWallTap;
+    private int tutorialWallTapCount;
+
+    void Awake()
+    {
+        if(PlayerPrefs.GetInt("TemporaryGift") == 1)
+        {
+            // if player gift has temporary car
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("TempCar")];
+        }
+        else
+        {
+            // if player choose nonemphemeral car
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("Current Car")];
+        }
+    }
+
+    void Start ()
+    {
+        begin = 0;
+
+        CheckMagnet();
+
+        isGameStartedFirstTime = PlayerPrefs.GetInt("GameStartedFirstTime") == 1;
+        isShowntutorial360 = PlayerPrefs.GetInt("Shown360Tutorial") == 1;
+        isFirstWallTap = PlayerPrefs.GetInt("ShownWallTapTutorial") == 1;
+
+        limitObstaclesCount = 0;
+
+        if (PlayerPrefs.GetInt("TemporaryGift") == 1)
+        {
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("TempCar")];
+        }
+        else
+        {
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("Current Car")];
+        }
+
+        // spawn current car
+        currentCar = Instantiate(levelSettings.carPrefab, carSpawnPosition, Quaternion.identity);
+        currentCar.transform.localScale = new Vector3(1, 1, 1);
+
+        // load objects
+        InitRoads();
+        InitObstacles();
+
+        if (levelSettings.hasJymkhana)
+        {
+            pillarLeftPrefab = levelSettings.pillarLeft;
+            pillarRightPrefab = levelSettings.pillarRight;
+
+            pillars = new GameObject[2];
+            InstantiatePillar(new Vector3(6f, 0, 100), roadPos.transform);
+        }
+
+        InstantiateTurn360();
+
+        coins = new GameObject[9];
+        InstantiateCoin();
+
+        if (levelSettings.hasShield && levelSettings.hasHiding)
+        {
+            InstantiatePowerUps();
+        }
+
+        if (!PlayerPrefs.HasKey("TutorialWallTapCount"))
+        {
+            tutorialWallTapCount = 0;
+        }
+        else
+        {
+            tutorialWallTapCount = PlayerPrefs.GetInt("TutorialWallTapCount");
+        }
+    }
+
+    private void OnEnable()
+    {
+        if (!levelSettings.hasShield || !levelSettings.hasHiding)
+        {
+            return;
+        }
+
+        GameManager.instance.OnHide += DisappearingObstacles;
+        GameManager.instance.OnHide += RespawnCoinsHiding;
+
+        GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
+
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+    }
+
+    private void OnDisable()
+    {
+        if (!levelSettings.hasShield || !levelSettings.hasHiding)
+        {
+            return;
+        }
+
+        GameManager.instance.OnHide -= DisappearingObstacles;
+        GameManager.instance.OnHide -= RespawnCoinsHiding;
+
+        GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
+
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+    }
+
+    private void CheckMagnet()
+    {
+        hasMagnet = PlayerPrefs.GetInt("Has Magnet") == 1 || PlayerPrefs.GetInt("Temp Magnet") == 1;
+    }
+
+    private void InitRoads()
+    {
+        roadPrefabs = levelSettings.roads;
+
+        int indexToSpawn = 1;
+
+        roads = new Roads[13];
+
+        roadIndexes = new List<int>();
+
+        int i = 0;
+        for (int j = 0; j < roads.Length; j++)
+        {
+            if(i > roadPrefabs.Length - 1)
+            {
+                i = 0;
+            }
+
+            GameObject roadPrefab = Instantiate(roadPrefabs[indexToSpawn], new Vector3(0, begin + j * 230f, 0), Quaternion.identity);
+            roads[j] = new Roads(roadPrefab);
+            roads[j].road.transform.SetParent(roadPos);
+            roads[j].road.SetActive(false);
+
+            roads[j].leftArrow.SetActive(false);
+            roads[j].rightArrow.SetActive(false);
+
+            roadIndexes.Insert(j, j);
+            i++;
+        }
+
+        roads[0].road.transform.localPosition = new Vector3(0, begin, 0);
+        roads[0].road.SetActive(true);
+        roads[1].road.transform.localPosition = new Vector3(0, begin + 230f, 0);
+        roads[1].road.SetActive(true);
+
+        currentRoad = 0;
+        nextRoad = 1;
+
+        roads[3].road.tag = "Wall Tap Left";
+        roads[3].leftArrow.SetActive(true);
+        roads[3].leftBorder.tag = "Wall Tap";
+
+        roads[4].road.tag = "Wall Tap Right";
+        roads[4].rightArrow.SetActive(true);
+        roads[4].rightBorder.tag = "Wall Tap";
+
+        roads[8].road.tag = "Wall Tap Left";
+        roads[8].leftArrow.SetActive(true);
+        roads[8].leftBorder.tag = "Wall Tap";
+
+        roads[9].road.tag = "Wall Tap Right";
+        roads[9].rightArrow.SetActive(true);
+        roads[9].rightBorder.tag = "Wall Tap";
+    }
+
+    private void InitObstacles()
+    {
+        obstaclePrefabs = levelSettings.obstacles;
+
+        if (!obstaclePrefabs[0].CompareTag("Zombie") && !obstaclePrefabs[0].CompareTag("Snowman"))
+        {
+            isAvoidanceLevel = true;
+        }
+
+        beginObstacle = 20f; 
+
+        if (isAvoidanceLevel)
+        {
+            if (GameManager.instance.GetRaceCount() <= 5)
+            {
+                obstacleDistance = 20;
+                obstacles = new GameObject[10];
+            }
+            else
+            {
+                obstacleDistance = 20;
+                obstacles = new GameObject[10];
+            }
+
+            levelObstacles = new List<GameObject>();
+
+            for (int i = 0; i < obstacles.Length; i++)
+             {
+                GameObject obstaclePrefab = Instantiate(obstaclePrefabs[1], new Vector3(0, 20f, 0), Quaternion.identity);
+                levelObstacles.Insert(i, obstaclePrefab);
+            }
+
+            for (int i = 0; i < obstacles.Length; i++)
+            {
+                levelObstacles[i].transform.SetParent(roadPos);
+                levelObstacles[i].SetActive(false);
+            }
+            
+            SettingObstacles(0);
+
+            limitPillarCount = 2 * obstacles.Length;
+
+            currentObstacle = 0;
+        }
+        else
+        {
+            obstacleDistance = 20;
+            obstaclesCollect = new GameObject[6];
+            obstaclesAvoid = new GameObject[4];
+            obstacles = new GameObject[10];
+            int k = 0;
+            int count = 0;
+
+            //spawn level obstacles
+            levelObstacles = new List<GameObject>();
+            for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
+            {
+                GameObject obstaclePrefab = Instantiate(obstaclePrefabs[k], new Vector3(0, 20f, 0), Quaternion.identity);
+                levelObstacles.Insert(i, obstaclePrefab);
+                levelObstacles[i].transform.SetParent(roadPos);
+                levelObstacles[i].SetActive(false);
+                count++;
+
+                if (k < 3)
+                {
+                    if (count == 2)
+                    {
+                        k++;
+                        count = 0;
+                    }
+                }
+                else
+                {
+                    if (count == 1)
+                    {
+                        k++;
+                        count = 0;
+                    }
+                }
+            }
+
+            limitPillarCount = 5 + obstaclesCollect.Length + obstaclesAvoid.Length;
+
+            SettingObstaclePosition();
+        }
+        currentObstacle = 0;
+    }
+
+    private void SettingObstacles(int obstaclePrefabIndex)
+    {
+        for (int i = 0; i < obstacles.Length; i++)
+        {
+            obstacles[i] = levelObstacles[i + obstaclePrefabIndex];
+            obstacles[i].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+            
+        }
+    }
+
+    private void SettingObstaclePosition()           // This methods allows to spawn collect objects and avoid objects in random order
+    {
+        SettingObstaclesAvoidence();
+        SettingObstaclesCollect();
+        int m = 0;    // Index of avoid obstacles
+        int l = 0;    // Index of collecting obstacles
+        for (int i = 0; i < obstaclesAvoid.Length + obstaclesCollect.Length; i++)
+        {
+            if (Random.Range(0, 101) < 50)
+            {
+                if (l < obstaclesCollect.Length)
+                {
+                    Debug.Log(11);
+                    obstaclesCollect[l].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesCollect[l];
+                    l++;
+                }
+                else
+                {
+                    Debug.Log(12);
+                    obstaclesAvoid[m].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesAvoid[m];
+
+                    float eulRotationAvoidObstacle = Random.Range(0f, 360f);
+                    obstaclesAvoid[m].transform.localEulerAngles = new Vector3(eulRotationAvoidObstacle, 90f, 90f);
+                    m++;
+                }
+            }
+            else
+            {
+                if (m < obstaclesAvoid.Length)
+                {
+                    Debug.Log(21);
+                    obstaclesAvoid[m].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesAvoid[m];
+
+                    float eulRotationAvoidObstacle = Random.Range(0f, 360f);
+                    obstaclesAvoid[m].transform.localEulerAngles = new Vector3(eulRotationAvoidObstacle, 90f, 90f);
+                    m++;
+                }
+                else
+                {
+                    Debug.Log(22);
+                    obstaclesCollect[l].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesCollect[l];
+                    l++;
+                }
+            }
+        }
+    }
+
+    private void SettingObstaclesCollect()
+    {
+        for (int i = 0; i < obstaclesCollect.Length; i++)
+        {
+            obstaclesCollect[i] = levelObstacles[i];
+        }
+        Shuffle(obstaclesCollect);
+    }
+
+    private void SettingObstaclesAvoidence()
+    {
+        for (int i = 0; i < obstaclesAvoid.Length; i++)
+        {
+            obstaclesAvoid[i] = levelObstacles[i + obstaclesCollect.Length];
+        }
+        Shuffle(obstaclesAvoid);
+    }
+
+    private void Shuffle(GameObject[] array)
+    {
+        for (int i = 0; i < array.Length; i++)
+        {
+            GameObject temp = array[i];
+            int index = Random.Range(i, array.Length);
+            array[i] = array[index];
+            array[index] = temp;
+        }
+    }
+
+    public void InstantiatePillar(Vector3 position, Transform road)
+    {
+        for (int i = 0; i < pillars.Length; i++)
+        {
+            if (!pillars[0])
+			{
+                pillars[0] = Instantiate(pillarRightPrefab, position, Quaternion.Euler(0, 90, 0));
+            }
+            if (!pillars[1])
+			{
+				pillars[1] = Instantiate(pillarLeftPrefab, position, Quaternion.Euler(0, 90, 0));
+			}
+			pillars[i].transform.SetParent(road);
+            pillars[i].transform.localPosition = position;
+        }
+        beginPillar = 0;
+    }
+
+    private void InstantiateTurn360()
+    {
+        turn360Prefab = levelSettings.turn360;
+
+        turn360 = Instantiate(turn360Prefab, new Vector3(0, -100f, 1.25f), turn360Prefab.transform.rotation); // Spawn move backside of the map, so it is not triggered
+        turn360.transform.SetParent(roadPos);
+        turn360.transform.localRotation = turn360Prefab.transform.rotation;
+        turn360.transform.localPosition = new Vector3(0, -100f, 1.25f);
+
+        beginTurn360 = 0;
+
+        StartCoroutine(Shaking(turn360.transform, turn360.transform.localPosition.z, 2f));
+    }
+
+    private void InstantiateCoin()
+    {
+        for (int i = 0; i < coins.Length; i++)
+        {
+            coins[i] = Instantiate(coinPrefab, new Vector3(0, 0, 0), Quaternion.identity); // Spawn move backside of the map, so it is not triggered
+            coins[i].transform.SetParent(roadPos);
+            coins[i].transform.localPosition = new Vector3(0, -100f, 0);
+            coins[i].transform.localEulerAngles = new Vector3(70, 0, 0);
+            coins[i].SetActive(false);
+        }
+    }
+
+    private void InstatiateSecretCarObstacle()
+    {
+        secretCarObstacle = Instantiate(secretCarObstaclePrefab, new Vector3(0, 0, 0), Quaternion.identity); // Spawn move backside of the map, so it is not triggered
+        secretCarObstacle.transform.SetParent(roadPos);
+        secretCarObstacle.transform.localRotation = secretCarObstaclePrefab.transform.rotation;
+        secretCarObstacle.transform.localPosition = secretCarObstaclePrefab.transform.position;
+        secretCarObstacle.SetActive(false);
+    }
+
+    private void InstantiatePowerUps()
+    {
+        if (isAvoidanceLevel)
+        {
+            powerUps = new GameObject[2];
+
+            if (levelSettings.hasShield)
+            {
+                shieldPrefab = levelSettings.shield;
+                powerUps[0] = Instantiate(shieldPrefab, new Vector3(0, -100f, 1.25f), shieldPrefab.transform.rotation); // Spawn move backside of the map, so it is not triggered
+                powerUps[0].transform.SetParent(roadPos);
+                powerUps[0].transform.localRotation = shieldPrefab.transform.rotation;
+            }
+
+            if (levelSettings.hasHiding)
+            {
+                hidingPrefab = levelSettings.hideObstaclesPowerUp;
+                powerUps[1] = Instantiate(hidingPrefab, new Vector3(0, -100f, 1.25f), hidingPrefab.transform.rotation);  // Spawn move backside of the map, so it is not triggered
+                powerUps[1].transform.SetParent(roadPos);
+                powerUps[1].transform.localRotation = hidingPrefab.transform.rotation;
+            }
+
+            if(Random.value <= 0.5f)
+            {
+                firstPowerUp = 0;
+                secondPowerUp = 1;
+            }
+            else
+            {
+                firstPowerUp = 1;
+                secondPowerUp = 0;
+            }
+
+            firstPowerUpPosition = Random.Range(1700, 3200); //beginPowerUpPosition
+            secondPowerUpPosition = Random.Range(5000, 6500); //endPowerUpPosition
+        }
+        else
+        {
+            powerUps = new GameObject[1];
+
+            if (levelSettings.hasShield)
+            {
+                shieldPrefab = levelSettings.shield;
+                powerUps[0] = Instantiate(shieldPrefab, new Vector3(0, -100f, 1.25f), shieldPrefab.transform.rotation); // Spawn move backside of the map, so it is not triggered
+                powerUps[0].transform.SetParent(roadPos);
+                powerUps[0].transform.localRotation = shieldPrefab.transform.rotation;
+            }
+
+            setSecondPowerUp = true;
+
+            firstPowerUp = 0;
+
+            firstPowerUpPosition = Random.Range(1700, 3200); //beginPowerUpPosition
+        }
+
+        Debug.Log(firstPowerUp + " " + firstPowerUpPosition + " " + secondPowerUpPosition);
+    }
+
+    private IEnumerator Shaking(Transform go, float minPosition, float maxPosition)
+    {
+        while (true)
+        {
+			go.localPosition = new Vector3(go.localPosition.x, go.localPosition.y, minPosition + Mathf.PingPong(3 * Time.time, maxPosition - minPosition));
+            yield return null;
+        }
+    }
+
+    void Update()
+    {
+        RotateCoin();
+
+        RespawnRoads();
+
+        if (isAvoidanceLevel)
+        {
+            RespawnObstacles();
+        }
+        else
+        {
+            RespawnObstaclesCollect();
+        }
+
+        if (beginCoin >= 20f)
+        {
+            Vector3 instantiateCoinPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length / 2) * obstacleDistance + obstacleDistance / 2, 0);
+            RespawnCoin(instantiateCoinPosition, false, 4);
+            beginCoin = 0f;
+        }
+
+        if (levelSettings.hasJymkhana && beginPillar >= limitPillarCount && !roads[currentRoad].road.CompareTag("Wall Tap Left") && !roads[currentRoad].road.CompareTag("Wall Tap Right") && !roads[nextRoad].road.CompareTag("Wall Tap Left") && !roads[nextRoad].road.CompareTag("Wall Tap Right") && !is360)
+        {
+			if (currentBallDelay == ballDelay)
+			{
+				RespawnPillar();
+                beginPillar = 0f;
+                isPillar = true;
+                currentBallDelay = 0;
+            }
+            else
+            {
+                currentBallDelay++;
+                beginPillar = 0;
+            }
+        }
+
+        if (beginTurn360 >= 15f && !roads[currentRoad].road.CompareTag("Wall Tap Left") && !roads[currentRoad].road.CompareTag("Wall Tap Right") && !roads[nextRoad].road.CompareTag("Wall Tap Left") && !roads[nextRoad].road.CompareTag("Wall Tap Right") && !isPillar)
+        {
+			if (currentTurn360Delay == turn360Delay)
+			{
+				RespawnTurn360();
+
+                // 360 Coins
+                int coinChanceRandomized = Random.Range(0, 101);
+                if (coinChanceRandomized < coinChance)
+                {
+                    RespawnCoin(turn360.transform.localPosition, false, 2);
+                }
+                Debug.Log("Turn 360 " + coinChanceRandomized);
+
+                beginTurn360 = 0f;
+                is360 = true;
+                currentTurn360Delay = 0;
+            }
+            else
+            {
+                currentTurn360Delay++;
+                beginTurn360 = 0;
+            }
+        }
+
+        if (isGameStartedFirstTime)
+        {
+            if (!isTutorial360 && GameManager.instance.IsGameStarted() && !isShowntutorial360)
+            {
+                RespawnTurn360();
+                isTutorial360 = true;
+                is360 = true;
+            }
+
+            if (!isShowntutorial360 && Vector3.Distance(currentCar.transform.position, turn360.transform.position) < 20f)
+            {
+                GameManager.instance.SetSecondTutorial();
+                isShowntutorial360 = true;
+            }
+        }
+
+        if (!setFirstPowerUp)
+        {
+            if (roadPos.position.z > GameManager.instance.GetStartRoadPosition() + firstPowerUpPosition)
+            {
+                setFirstPowerUp = true;
+                GameManager.instance.ExecuteOnRespawnPowerUps(firstPowerUp);
+            }
+        }
+
+        if (!setSecondPowerUp)
+        {
+            if (roadPos.position.z > GameManager.instance.GetStartRoadPosition() + secondPowerUpPosition)
+            {
+                setSecondPowerUp = true;
+                GameManager.instance.ExecuteOnRespawnPowerUps(secondPowerUp);
+            }
+        }
+
+        if (!setSectetCarObstacle)
+        {
+            if (roadPos.position.z > GameManager.instance.GetStartRoadPosition() + 10000)
+            {
+                setSectetCarObstacle = true;
+                RespawnSecretCarObstacle();
+            }
+        }
+
+        if (hasMagnet)
+        {
+            Magnet();
+        }
+    }
+
+    private void Magnet()
+    {
+        ratio += Time.deltaTime / 130;
+        for (int i = 0; i < coins.Length; i++)
+        {
+            if (coins[i].activeInHierarchy && Vector3.Distance(currentCar.transform.position, coins[i].transform.position) < 50f)
+            {
+                coins[i].transform.position = Vector3.Lerp(coins[i].transform.position, currentCar.transform.position, ratio);
+            }
+        }
+
+        for (int i = 0; i < powerUps.Length; i++)
+        {
+            if(powerUps[i].activeInHierarchy && Vector3.Distance(currentCar.transform.position, powerUps[i].transform.position) < 60f)
+            {
+                powerUps[i].transform.position = Vector3.Lerp(powerUps[i].transform.position, currentCar.transform.position, ratio);
+            }
+        }
+    }
+
+    private void RespawnRoads()
+    {        
+		if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
+		{
+			if (GameManager.instance.IsWallTapFinished() && GameManager.instance.IsWallTap())
+			{
+                isWallTapWin = true;
+                FinishedWallTapWin();
+			}
+
+			if (roadPos.position.z > begin + 170f && !isWallTapWin)
+			{
+                GameManager.instance.WallTapStageFinished(false);
+                FinishedWallTapLose();
+			}
+		}
+
+		if (roadPos.position.z > begin + 205f) 
+		{
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") || roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            {
+                SettingWallTapStage();
+                begin += 230f;
+                isWallTapWin = false;
+                GameManager.instance.WallTapStageFinished(false);
+            }
+            else
+            {
+                    begin += 230f;
+            }
+
+            roads[currentRoad].road.SetActive(false);
+            currentRoad = nextRoad;
+            roadIndexes.Remove(currentRoad);
+
+
+            if (isGameStartedFirstTime && !isFirstWallTap)
+            {
+                nextRoad = FirstRandomWallTap();
+            }
+            else
+            {
+                nextRoad = RandomizeRoads(currentRoad);
+            }
+            nextRoad = roadIndexes[nextRoad];
+            roadIndexes.Add(currentRoad);
+
+            if (roads[nextRoad].road.CompareTag ("Wall Tap Left") || roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            {
+                
+                roads[nextRoad].road.transform.localPosition = new Vector3(0, begin + 230f, 0);
+
+                // Wall Tap Coins
+                for(int i =0; i < 2; i++)             // 2 is amount of Wall Tap Coins
+                {
+                    int coinChanceRandomized = Random.Range(0, 101);
+                    if (coinChanceRandomized < coinChance)
+                    {
+                        RespawnCoin(roads[nextRoad].road.transform.localPosition, true, i);
+                    }
+                    Debug.Log("Wall Tap Coin " + coinChanceRandomized);
+                }
+
+            }
+            else
+            {
+                roads[nextRoad].road.transform.localPosition = new Vector3(0, begin + 230f, 0);
+            }
+            roads[nextRoad].road.SetActive(true);
+        }
+    }
+
+    private int RandomizeRoads(int currentRoad)
+    {   
+        // checking if randomized roads are the same type(tag) as currentRoad
+        bool isOkay = false;
+        int randomRoadIndex = -1; // not defining here was error for Unity but for program, because of while cycle, save path leading to compiller to error
+
+		if (roads[currentRoad].road.CompareTag ("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right") || !GameManager.instance.IsGameStarted())
+        {
+            while (!isOkay)
+            {
+                randomRoadIndex = Random.Range(0, roadIndexes.Count);
+
+				if (!roads[roadIndexes[randomRoadIndex]].road.CompareTag ("Wall Tap Left") && !roads[roadIndexes[randomRoadIndex]].road.CompareTag("Wall Tap Right"))
+				{
+					isOkay = true;
+				}
+            }
+        }
+        else
+        {
+            while (!isOkay)
+            {
+                randomRoadIndex = Random.Range(0, roadIndexes.Count);
+
+				if (roads[roadIndexes[randomRoadIndex]].road.CompareTag ("Wall Tap Left") || roads[roadIndexes[randomRoadIndex]].road.CompareTag("Wall Tap Right"))
+				{
+                    if(currentWallTapRandomDelay == wallTapRandomDelay)
+                    {
+                        isOkay = true;
+                        currentWallTapRandomDelay = 0;
+                    }
+                    else
+                    {
+                        currentWallTapRandomDelay++;
+                    }
+				}
+				else
+				{
+					isOkay = true;
+				}
+            }
+        }
+
+        return randomRoadIndex;
+    }
+
+    private int FirstRandomWallTap()
+    {
+        bool isOkay = false;
+        int randomRoadIndex = -1;
+
+        while (!isOkay)
+        {
+            randomRoadIndex = Random.Range(0, roadIndexes.Count);
+
+            if (!GameManager.instance.IsGameStarted())
+            {
+                if (!roads[roadIndexes[randomRoadIndex]].road.CompareTag("Wall Tap Left") && !roads[roadIndexes[randomRoadIndex]].road.CompareTag("Wall Tap Right"))
+                {
+                    isOkay = true;
+                }
+            }
+            else
+            {
+                if (roads[roadIndexes[randomRoadIndex]].road.CompareTag("Wall Tap Left") || roads[roadIndexes[randomRoadIndex]].road.CompareTag("Wall Tap Right"))
+                {
+                    isOkay = true;
+                }
+            }
+        }
+
+        isFirstWallTap = true;
+
+        return randomRoadIndex;
+    }
+
+    private void RespawnObstaclesCollect()
+    {
+        startWallTapObstaclesOffset = begin;
+        finishWallTapObstacleOffset = begin + 50 + (5 * obstacleDistance);
+
+        if (roadPos.position.z > beginObstacle + 10f)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, 11.3f, -3);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, 13, 13);
+                }
+            }
+            else if (roads[nextRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, -3, 11.3f);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, 13, 13);
+                }
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, 11.3f, -3);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, 13, 13);
+                }
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, -3, 11.3f);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, 13, 13);
+                }
+            }
+            else if (is360)
+            {
+                CalculateObstaclePosition(1, 1, 13, 13);
+
+                limitObstaclesCount++;
+
+                if (limitObstaclesCount >= 5)
+                {
+                    is360 = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else if (isPillar)
+            {
+                if (random == 0)
+                {
+                    CalculateObstaclePosition(0, 1, 13, 13);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 0, 13, 13);
+                }
+
+                limitObstaclesCount++;
+
+                if (limitObstaclesCount >= 4)
+                {
+                    isPillar = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else
+            {
+                CalculateObstaclePosition(1, 1, 13, 13);
+            }
+            
+            if (currentObstacle < obstacles.Length - 1)
+            {
+                currentObstacle++;
+                if (obstacles[currentObstacle].activeInHierarchy)
+                {
+                    beginPillar++;
+                    beginTurn360++;
+                    beginCoin++;
+                }
+            }
+            else
+            {
+                currentObstacle = 0;
+            }
+
+            if (obstacles[currentObstacle].CompareTag("Zombie") && obstacles[currentObstacle].activeInHierarchy)
+            {
+                obstacles[currentObstacle].GetComponent<Animator>().Play("Zombie_Walk");
+            }
+
+            beginObstacle += obstacleDistance;
+        }
+    }
+
+    private void RespawnObstacles()
+    {
+        if (obstacleDistance == 20)
+        {
+            startWallTapObstaclesOffset = begin;
+            finishWallTapObstacleOffset = begin + 50 + (5 * obstacleDistance);
+        }
+        else
+        {
+            startWallTapObstaclesOffset = begin + 40;
+            finishWallTapObstacleOffset = begin + 50 + (5 * obstacleDistance);
+        }
+
+        if (roadPos.position.z > beginObstacle + 5f)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                CalculateObstaclePosition(1, 1, 13, -3);
+            }
+            else if (roads[nextRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                CalculateObstaclePosition(1, 1, -3, 13);
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                CalculateObstaclePosition(1, 1, 13, -3);
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                CalculateObstaclePosition(1, 1, -3, 13);
+            }
+            else if (is360)
+            {
+                CalculateObstaclePosition(1, 1, 13, 13);
+
+                limitObstaclesCount++;
+
+                if (limitObstaclesCount >= 5)
+                {
+                    is360 = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else if (isPillar)
+            {
+                if (random == 0)
+                {
+                    CalculateObstaclePosition(0, 1, 13, 13);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 0, 13, 13);
+                }
+
+                limitObstaclesCount++;
+
+                if (limitObstaclesCount >= 4)
+                {
+                    isPillar = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else
+            {
+                CalculateObstaclePosition(1, 1, 13, 13);
+            }
+            
+
+            if (currentObstacle < obstacles.Length - 1)
+            {
+                currentObstacle++;
+                if (obstacles[currentObstacle].activeInHierarchy)
+                {
+                    beginPillar++;
+                    beginTurn360++;
+                    beginCoin++;
+                }
+            }
+            else
+            {
+                currentObstacle = 0;
+            }
+
+            if (obstacles[currentObstacle].CompareTag("Zombie") && obstacles[currentObstacle].activeInHierarchy)
+            {
+                obstacles[currentObstacle].GetComponent<Animator>().Play("Zombie_Walk");
+            }
+
+            beginObstacle += obstacleDistance;
+        }
+    }
+
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 13f, float rightBound = 13f)
+    {
+        if (is360)
+        {
+            if (Random.value < 0.5f)
+            {
+                obstacles[currentObstacle].transform.localPosition = new Vector3(Random.Range(-leftBound * leftPosition, -rightBound * rightPosition), beginObstacle + (obstacles.Length * obstacleDistance), 0);
+            }
+            else
+            {
+                obstacles[currentObstacle].transform.localPosition = new Vector3(Random.Range(rightBound * leftPosition, leftBound * rightPosition), beginObstacle + (obstacles.Length * obstacleDistance), 0);
+            }
+        }
+        else
+        {
+            obstacles[currentObstacle].transform.localPosition = new Vector3(Random.Range(-leftBound * leftPosition, rightBound * rightPosition), beginObstacle + (obstacles.Length * obstacleDistance), 0);
+        }
+
+        if (GameManager.instance.IsGameStarted())
+        {
+            if (!GameManager.instance.GetIsHideObstacles())
+            {
+                obstacles[currentObstacle].SetActive(true);
+            }
+
+            if (isAvoidanceLevel)
+            {
+                GameManager.instance.IncreaseScore();
+            }
+        }
+    }
+
+    private void RespawnPowerUp(int powerUpIndex)
+    {
+        if (powerUpIndex == firstPowerUp)
+        {
+            powerUps[firstPowerUp].transform.localPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), 1.25f);
+            powerUps[firstPowerUp].gameObject.SetActive(true);
+            StartCoroutine(Shaking(powerUps[firstPowerUp].transform, powerUps[firstPowerUp].transform.localPosition.z, 2f));
+        }
+        else
+        {
+            powerUps[secondPowerUp].transform.localPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), 1.25f);
+            powerUps[secondPowerUp].gameObject.SetActive(true);
+            StartCoroutine(Shaking(powerUps[secondPowerUp].transform, powerUps[secondPowerUp].transform.localPosition.z, 2f));
+        }
+    }
+
+    private void DisappearingObstacles()
+    {
+        for (int i = 0; i < obstacles.Length; i++)
+        {
+            obstacles[i].SetActive(false);
+        }
+    }
+
+    private void RespawnPillar()
+    {
+        random = Random.Range(0, 2); // 0 - ball on left,  1 - ball on right
+
+        if (random == 0)
+        {
+			if (pillars[random] == null)
+			{
+                InstantiatePillar(new Vector3(-20.2f, beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), -4.6f), roadPos.transform);
+            }
+			else
+			{
+				pillars[random].transform.localPosition = new Vector3(-20.2f, beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), -4.6f);
+			}
+
+            pillars[random].SetActive(true);
+            pillars[random + 1].SetActive(false);
+
+            // Ball Coins
+            int coinChanceRandomized = Random.Range(0, 101);
+            if (coinChanceRandomized < coinChance)
+            {
+                RespawnCoin(new Vector3(-10f, pillars[random].transform.localPosition.y, 0), false, 3);
+            }
+            Debug.Log("Pillars Coin " + coinChanceRandomized);
+        }
+        else
+        {
+			if (pillars[random] == null)
+			{
+                InstantiatePillar(new Vector3(8.7f, beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), -4.6f), roadPos.transform);
+            }
+			else
+			{
+				pillars[random].transform.localPosition = new Vector3(8.7f, beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), -4.6f);
+			}
+
+            pillars[random].SetActive(true);
+            pillars[random - 1].SetActive(false);
+
+            // Ball Coins
+            int coinChanceRandomized = Random.Range(0, 101);
+            if (coinChanceRandomized < coinChance)
+            {
+                RespawnCoin(new Vector3(10f, pillars[random].transform.localPosition.y, 0), false, 3);
+            }
+            Debug.Log("Pillars Coin " + coinChanceRandomized);
+        }
+    }
+
+    private void RespawnTurn360()
+    {
+        turn360.transform.localPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), 1.25f);
+
+        turn360.gameObject.SetActive(true);
+    }
+
+    private void RespawnCoin(Vector3 position, bool wallTap, int index)
+    {
+        if (wallTap)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left"))
+            {
+                coins[index].transform.localPosition = new Vector3(Random.Range(12f, 13f), position.y + 20f + (index * 100), 0);
+                coins[index].gameObject.SetActive(true);
+            }
+            else if (roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            {
+                coins[index].transform.localPosition = new Vector3(Random.Range(-12f, -11f), position.y + 20f + (index * 100), 0);
+                coins[index].gameObject.SetActive(true);
+            }
+        }
+        else
+        {
+            coins[index].transform.localPosition = new Vector3(Random.Range(position.x - (1.5f), position.x + (1.5f)), position.y + ((2 * obstacleDistance)), 0);
+            coins[index].gameObject.SetActive(true);
+        }
+    }
+
+    private void RespawnCoinsHiding()
+    {
+        for (int i = 5; i < coins.Length; i++)
+        {
+            if (isAvoidanceLevel)
+            {
+                coins[i].transform.localPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length / 2) * obstacleDistance + obstacleDistance / 2 + i * 2 * obstacleDistance, 0);
+            }
+            else
+            {
+                coins[i].transform.localPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length / 2) * obstacleDistance + obstacleDistance / 2 + i * obstacleDistance, 0);
+            }
+
+            coins[i].SetActive(true);
+        }
+    }
+
+    private void RotateCoin()
+    {
+        for (int i = 0; i < coins.Length; i++)
+        {
+            coins[i].transform.Rotate(new Vector3(0,10,0));
+        }
+    }
+
+    private void RespawnSecretCarObstacle()
+    {
+        secretCarObstacle.transform.localPosition = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length * obstacleDistance) + (obstacleDistance / 2), 1.25f);
+        secretCarObstacle.gameObject.SetActive(true);
+    }
+
+    private void SettingWallTapStage()
+    {
+        GameManager.instance.WallTapZoneIn();
+
+        // there can be maximum only 2 first wall taps blocks
+        if (tutorialWallTapCount < 2 && tutorialWallTapCount > 0)
+        {
+            GameManager.instance.ShowWallTapTutorial();
+        }
+    }
+
+    private void TutorialWallTap()
+    {
+        int whichRoad;
+
+        if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
+        {
+            whichRoad = currentRoad;
+        }
+        else
+        {
+            whichRoad = nextRoad;
+        }
+
+        if (tutorialWallTapCount < 2)
+        {
+            if (roads[whichRoad].road.CompareTag("Wall Tap Left"))
+            {
+                if (currentCar.transform.position.x > 0)
+                {
+                    if (!currentCar.GetComponent<CarControllerMobile>().enabled)
+                    {
+                        StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateToWall(11.9f, -11.25f));
+                    }
+                    else
+                    {
+                        StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateToWall(11.9f, -11.25f));
+                    }
+                    GameManager.instance.WallTapStage(true);
+                    tutorialWallTapCount++;
+                    PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
+                }
+            }
+            else if (roads[whichRoad].road.CompareTag("Wall Tap Right"))
+            {
+                if (currentCar.transform.position.x < 0)
+                {
+                    if (!currentCar.GetComponent<CarControllerMobile>().enabled)
+                    {
+                        StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateToWall(11.9f, -11.25f));
+                    }
+                    else
+                    {
+                        StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateToWall(11.9f, -11.25f));
+                    }
+                    GameManager.instance.WallTapStage(true);
+                    tutorialWallTapCount++;
+                    PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
+                }
+            }
+        }
+    }
+
+    private void FinishedWallTapLose()
+    {
+        if (GameManager.instance.IsWallTap())
+        {
+            GameManager.instance.WallTapStage(false);
+
+            if (!currentCar.GetComponent<CarControllerMobile>().enabled)
+            {
+                StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateFromWall());
+            }
+            else
+            {
+                StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateFromWall());
+            }
+
+            GameManager.instance.FinishWallTap("Try again later!");
+            GameManager.instance.WallTapStageFinished(true);
+        }
+        else
+        {
+            GameManager.instance.FinishWallTap("Try again later!");
+            GameManager.instance.WallTapStageFinished(true);
+        }
+    }
+
+    private void FinishedWallTapWin()
+    {
+        GameManager.instance.WallTapStage(false);
+
+        if (!currentCar.GetComponent<CarControllerMobile>().enabled)
+        {
+            StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateFromWall());
+        }
+        else
+        {
+            StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateFromWall());
+        }
+
+        GameManager.instance.IncreaseQuest(QuestInfo.Type.WallTap);
+    }
+}

@@ -1,0 +1,1316 @@
+using System;
+using System.Collections;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class SpawnManagerAuBeach : MonoBehaviour
+{
+    [SerializeField]
+    private LevelSettings[] soLevelSettings;
+    private LevelSettings levelSettings;
+    private Vector3 carSpawnPosition = new Vector3(0, 0.53f, 0);
+
+    private GameObject[] roadPrefabs;
+    private Roads[] roads;
+    private List<int> roadIndexes;
+
+    private GameObject[] obstaclePrefabs;
+    private GameObject[] obstacles;
+    private List<GameObject> levelObstacles;
+    private GameObject[] obstaclesCollect;
+    private GameObject[] obstaclesAvoid;
+
+    private GameObject pillarLeftPrefab;
+    private GameObject pillarRightPrefab;
+    private GameObject[] pillars;
+    private GameObject turn360Prefab;
+    private GameObject turn360;
+    [SerializeField] private GameObject coinPrefab;
+    private GameObject[] coins;
+    [SerializeField] private GameObject secretCarObstaclePrefab;
+    private GameObject secretCarObstacle;
+    private bool setSectetCarObstacle = false;
+
+    private GameObject shieldPrefab;
+    private GameObject hidingPrefab;
+    private GameObject[] powerUps;
+    private int firstPowerUp, secondPowerUp;
+    private int firstPowerUpPosition, secondPowerUpPosition;
+    private bool setFirstPowerUp = false, setSecondPowerUp = false;
+
+    private bool hasMagnet = false;
+    private float ratio = 0;
+
+    private const float commonObstaclesBound = 14f;
+    public Transform roadPos;
+    private int currentRoad, nextRoad;
+    private float begin;
+    private int currentObstacle;
+    private float beginObstacle;
+    private int obstacleDistance;
+    private float startWallTapObstaclesOffset;
+    private float finishWallTapObstacleOffset;
+    private float beginPillar;
+    private float beginTurn360;
+    private int beginCoin;
+
+    private GameObject currentCar;
+
+    private bool isWallTapWin;
+
+    private bool is360 = false;
+    private bool isPillar = false;
+
+    private int limitObstaclesCount = 0, limitPillarCount = 0;
+
+    private int random;
+
+    private bool isAvoidanceLevel = false;
+
+    [SerializeField]
+    private int coinChance;
+
+    [Header("Elements Spawn Settings")]
+    [Header("Wall Tap")]
+
+    [SerializeField]
+    private int wallTapRandomDelay;
+
+    [SerializeField]
+    private int currentWallTapRandomDelay;
+
+    [Header("360")]
+
+    [SerializeField]
+    private int turn360Delay;
+
+    [SerializeField]
+    private int currentTurn360Delay;
+
+    [Header("Ball")]
+
+    [SerializeField]
+    private int ballDelay;
+
+    [SerializeField]
+    private int currentBallDelay;
+
+    private bool isGameStartedFirstTime;
+    private bool isTutorial360;
+    private bool isShowntutorial360;
+    private bool isFirstWallTap;
+
+    private int tutorialWallTapCount;
+
+    private void Awake()
+    {      
+        if (PlayerPrefs.GetInt("TemporaryGift") == 1)
+        {
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("TempCar")];
+        }
+        else
+        {
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("Current Car")];
+        }
+    }
+
+    void Start()
+    {
+        begin = 0;
+
+        CheckMagnet();
+
+        isGameStartedFirstTime = PlayerPrefs.GetInt("GameStartedFirstTime") == 1;
+        isShowntutorial360 = PlayerPrefs.GetInt("Shown360Tutorial") == 1;
+        isFirstWallTap = PlayerPrefs.GetInt("ShownWallTapTutorial") == 1;
+
+        limitObstaclesCount = 0;
+
+        if (PlayerPrefs.GetInt("TemporaryGift") == 1)
+        {
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("TempCar")];
+        }
+        else
+        {
+            levelSettings = soLevelSettings[PlayerPrefs.GetInt("Current Car")];
+        }
+
+        currentCar = Instantiate(levelSettings.carPrefab, carSpawnPosition, Quaternion.identity);
+        currentCar.transform.localScale = new Vector3(1, 1, 1);
+
+        InitRoads();
+        InitObstacles();
+
+        if (levelSettings.hasJymkhana)
+        {
+            pillarLeftPrefab = levelSettings.pillarLeft;
+            pillarRightPrefab = levelSettings.pillarRight;
+            pillars = new GameObject[2];
+            InstantiatePillar(new Vector3(6f, 0f, 100f), roadPos.transform);
+        }
+
+        InstantiateTurn360();
+        coins = new GameObject[9];
+        InstantiateCoin();
+
+        if (levelSettings.hasShield == true && levelSettings.hasHiding == true)
+        {
+            InstantiatePowerUps();
+        }
+
+        if(!PlayerPrefs.HasKey("TutorialWallTapCount"))
+        {
+            tutorialWallTapCount = 0;
+        }
+        else
+        {
+            tutorialWallTapCount = PlayerPrefs.GetInt("TutorialWallTapCount");
+        }
+    }
+
+    private void CheckMagnet()
+    {
+        hasMagnet = PlayerPrefs.GetInt("Has Magnet") == 1 || PlayerPrefs.GetInt("Temp Magnet") == 1;
+    }
+
+    void OnEnable()
+    {
+        if (!levelSettings.hasShield || !levelSettings.hasHiding)
+        {
+            return;
+        }
+
+        GameManager.instance.OnHide += DisappearingObstacles;
+        GameManager.instance.OnHide += RespawnCoinsHiding;
+        GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+    }
+
+    void OnDisable()
+    {
+        if (!levelSettings.hasShield || !levelSettings.hasHiding)
+        {
+            return;
+        }
+
+        GameManager.instance.OnHide -= DisappearingObstacles;
+        GameManager.instance.OnHide -= RespawnCoinsHiding;
+        GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;        
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+    }
+
+    private void InitRoads()
+    {
+        roadPrefabs = levelSettings.roads;
+        int roadPrefabIndex = 0;
+        roads = new Roads[13];
+        roadIndexes = new List<int>();
+
+        for (int i = 0; i < roads.Length; i++)
+        {
+            if (roadPrefabIndex > roadPrefabs.Length - 1)
+            {
+                roadPrefabIndex = 0;
+            }
+            
+            var _road = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + i * 230, 0), Quaternion.identity);
+      
+            roads[i] = new Roads(_road);
+            
+            roads[i].road.transform.SetParent(roadPos);
+
+            roads[i].road.SetActive(false);
+            roads[i].leftArrow.SetActive(false);
+            roads[i].rightArrow.SetActive(false);
+
+            roadIndexes.Insert(i, i);
+
+            roadPrefabIndex++;
+        }
+
+        roads[0].road.transform.localPosition = new Vector3(0, begin, 0);
+        roads[0].road.SetActive(true);
+        roads[1].road.transform.localPosition = new Vector3(0, begin + 230, 0);
+        roads[1].road.SetActive(true);
+
+        currentRoad = 0;
+        nextRoad = 1;
+
+        roads[3].road.tag = "Wall Tap Left";
+        roads[3].leftArrow.SetActive(true);
+        roads[3].leftBorder.tag = "Wall Tap";
+        roads[4].road.tag = "Wall Tap Right";
+        roads[4].rightArrow.SetActive(true);
+        roads[4].rightBorder.tag = "Wall Tap";
+
+        roads[8].road.tag = "Wall Tap Left";
+        roads[8].leftArrow.SetActive(true);
+        roads[8].leftBorder.tag = "Wall Tap";
+        roads[9].road.tag = "Wall Tap Right";
+        roads[9].rightArrow.SetActive(true);
+        roads[9].rightBorder.tag = "Wall Tap";
+    }
+
+    private void InitObstacles()
+    {
+        obstaclePrefabs = levelSettings.obstacles;
+
+        if(!obstaclePrefabs[0].CompareTag("Zombie") && !obstaclePrefabs[0].CompareTag("Snowman"))
+        {
+            isAvoidanceLevel = true;
+        }
+
+        beginObstacle = 20;
+
+        if (isAvoidanceLevel)
+        {
+            if (GameManager.instance.GetRaceCount() <= 5)
+            {
+                obstacleDistance = 20;
+                obstacles = new GameObject[10];
+            }
+            else
+            {
+                obstacleDistance = 15;
+                obstacles = new GameObject[10];
+            }
+
+            levelObstacles = new List<GameObject>();
+            int prefabIndex = 0;
+            int obstacleCount = 0;
+            for (int i = 0; i < obstacles.Length; i++)
+            {
+                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[prefabIndex], new Vector3(0f, 20f, 0f), Quaternion.identity));
+                levelObstacles[i].transform.SetParent(roadPos);
+                levelObstacles[i].SetActive(false);
+
+                obstacleCount++;
+                if (obstacleCount >= 3)
+                {
+                    prefabIndex += 1;
+                    if (prefabIndex == obstaclePrefabs.Length)
+                    {
+                        prefabIndex = 0;
+                    }
+                    obstacleCount = 0;
+                }
+
+                levelObstacles[i].transform.localEulerAngles = new Vector3(0f, 0f, 0f);
+            }
+
+            SettingObstacles(0);
+
+            limitPillarCount = 2 * obstacles.Length;
+        }
+        else
+        {
+            obstacleDistance = 20;
+            obstaclesCollect = new GameObject[6];
+            obstaclesAvoid = new GameObject[4];
+            obstacles = new GameObject[10];
+            int prefabIndex = 0;
+            int obstacleCount = 0;
+            levelObstacles = new List<GameObject>();
+            for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
+            {
+                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[prefabIndex], new Vector3(0f, 20f, 0f), Quaternion.identity));
+                levelObstacles[i].transform.SetParent(roadPos);
+                levelObstacles[i].SetActive(false);
+
+                obstacleCount++;
+                if (prefabIndex < 3)
+                {
+                    if (obstacleCount == 2)
+                    {
+                        prefabIndex += 1;
+                        obstacleCount = 0;
+                    }
+                }
+                else
+                {
+                    if (obstacleCount == 1)
+                    {
+                        prefabIndex += 1;
+                        obstacleCount = 0;
+                    }
+                }
+            }
+
+            limitPillarCount = 5 + obstaclesCollect.Length + obstaclesAvoid.Length;
+
+            SettingObstaclePosition();
+        }
+
+        currentObstacle = 0;
+    }
+
+    private void SettingObstacles(int obstaclePrefabIndex)
+    {
+        for (int i = 0; i < obstacles.Length; i++)
+        {
+            obstacles[i] = levelObstacles[i + obstaclePrefabIndex];
+            obstacles[i].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0.0f);
+        }
+
+        Shuffle(obstacles);
+    }
+
+    private void SettingObstaclePosition()
+    {
+        SettingObstaclesAvoidence();
+        SettingObstaclesCollect();
+
+        var avoidIndex = 0;
+        var collectIndex = 0;
+        for (int i = 0; i < obstaclesAvoid.Length + obstaclesCollect.Length; i++)
+        {
+            if (UnityEngine.Random.Range(0, 101) < 50)
+            {
+                if (collectIndex < obstaclesCollect.Length)
+                {
+                    print(11);
+                    obstaclesCollect[collectIndex].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0.0f);
+                    obstacles[i] = obstaclesCollect[collectIndex];
+
+                    collectIndex++;
+                }
+                else
+                {
+                    print(12);
+                    obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(UnityEngine.Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0.0f);
+                    obstacles[i] = obstaclesAvoid[avoidIndex];
+
+                    float randomYversion = UnityEngine.Random.Range(0f, 360f);
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomYversion, 90f, 90f);
+
+                    avoidIndex++;
+                }
+            }
+            else
+            {
+                if (avoidIndex < obstaclesAvoid.Length)
+                {
+                    print(21);
+                    obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(UnityEngine.Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0.0f);
+                    obstacles[i] = obstaclesAvoid[avoidIndex];
+
+                    float randomYversion = UnityEngine.Random.Range(0f, 360f);
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomYversion, 90f, 90f);
+
+                    avoidIndex++;
+                }
+                else
+                {
+                    print(22);
+                    obstaclesCollect[collectIndex].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0.0f);
+                    obstacles[i] = obstaclesCollect[collectIndex];
+
+                    collectIndex++;
+                }
+            }
+        }
+    }
+
+    private void SettingObstaclesCollect()
+    {
+        for (int i = 0; i < obstaclesCollect.Length; i++)
+        {
+            obstaclesCollect[i] = levelObstacles[i];
+        }
+
+        Shuffle(obstaclesCollect);
+    }
+
+    private void SettingObstaclesAvoidence()
+    {
+        for (int i = 0; i < obstaclesAvoid.Length; i++)
+        {
+            obstaclesAvoid[i] = levelObstacles[i + obstaclesCollect.Length];
+        }
+
+        Shuffle(obstaclesAvoid);
+    }
+
+    void Shuffle(GameObject[] array)
+    {
+        for (int i = 0; i < array.Length; i++)
+        {
+            var temp = array[i];
+            var randomIndex = UnityEngine.Random.Range(i, array.Length);
+            array[i] = array[randomIndex];
+            array[randomIndex] = temp;
+        }
+    }
+
+    public void InstantiatePillar(Vector3 position, Transform road)
+    {
+        for (int i = 0; i < pillars.Length; i++)
+        {
+            if (pillars[0] == false)
+            {
+                pillars[0] = Instantiate(pillarRightPrefab, position, Quaternion.Euler(0f, 90f, 0f));
+            }
+            if (pillars[1] == false)
+            {
+                pillars[1] = Instantiate(pillarLeftPrefab, position, Quaternion.Euler(0f, 90f, 0f));
+            }
+
+            pillars[i].transform.SetParent(road);
+            pillars[i].transform.localPosition = position;
+        }
+        beginPillar = 0;
+    }
+
+    private void InstantiateTurn360()
+    {
+        turn360Prefab = levelSettings.turn360;
+        turn360 = Instantiate(turn360Prefab, new Vector3(0f, -100f, 1.25f), turn360Prefab.transform.rotation);
+        turn360.transform.SetParent(roadPos);
+        turn360.transform.localRotation = turn360Prefab.transform.rotation;
+        turn360.transform.localPosition = new Vector3(0f, -100f, 1.25f);
+        beginTurn360 = 0;
+
+        StartCoroutine(Shaking(turn360.transform, turn360.transform.localPosition.z, 2f));
+    }
+
+    private void InstantiateCoin()
+    {
+        for (int i = 0; i < coins.Length; i++)
+        {
+            coins[i] = Instantiate(coinPrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+            coins[i].transform.SetParent(roadPos);
+            coins[i].transform.localPosition = new Vector3(0f, -100f, 0f);
+            coins[i].transform.localEulerAngles = new Vector3(70f, 0f, 0f);
+            coins[i].SetActive(false);
+        }
+    }
+
+    private void InstatiateSecretCarObstacle()
+    { 
+        secretCarObstacle = Instantiate(secretCarObstaclePrefab, new Vector3(0f, 0f, 0f), Quaternion.identity);
+        secretCarObstacle.transform.SetParent(roadPos);
+        secretCarObstacle.transform.localRotation = secretCarObstaclePrefab.transform.rotation;
+        secretCarObstacle.transform.localPosition = secretCarObstaclePrefab.transform.position;      
+        secretCarObstacle.SetActive(false);
+    }
+
+    private void InstantiatePowerUps()
+    {
+        if (isAvoidanceLevel)
+        {
+            powerUps = new GameObject[2];
+
+            if (levelSettings.hasShield == true)
+            {
+                shieldPrefab = levelSettings.shield;
+                powerUps[0] = Instantiate(shieldPrefab, new Vector3(0f, -100f, 1.25f), shieldPrefab.transform.rotation);
+                powerUps[0].transform.SetParent(roadPos);
+                powerUps[0].transform.localRotation = shieldPrefab.transform.rotation;
+            }
+            if (levelSettings.hasHiding == true)
+            {
+                hidingPrefab = levelSettings.hideObstaclesPowerUp;
+                powerUps[1] = Instantiate(hidingPrefab, new Vector3(0f, -100f, 1.25f), hidingPrefab.transform.rotation);
+                powerUps[1].transform.SetParent(roadPos);
+                powerUps[1].transform.localRotation = hidingPrefab.transform.rotation;
+            }
+
+            if (UnityEngine.Random.value <= 0.5f)
+            {
+                firstPowerUp = 0;
+                secondPowerUp = 1;
+            }
+            else
+            {
+                firstPowerUp = 1;
+                secondPowerUp = 0;
+            }
+
+            firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
+            secondPowerUpPosition = UnityEngine.Random.Range(5000, 6500);
+        }
+        else
+        {
+            powerUps = new GameObject[1];
+
+            if (levelSettings.hasShield == true)
+            {
+                shieldPrefab = levelSettings.shield;
+                powerUps[0] = Instantiate(shieldPrefab, new Vector3(0f, -100f, 1.25f), shieldPrefab.transform.rotation);
+                powerUps[0].transform.SetParent(roadPos);
+                powerUps[0].transform.localRotation = shieldPrefab.transform.rotation;
+            }
+
+            setSecondPowerUp = true;
+            firstPowerUp = 0;
+            firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
+        }
+        print(firstPowerUp+ " " + firstPowerUpPosition + " " + secondPowerUpPosition);
+    }
+
+    private IEnumerator Shaking(Transform go, float minPosition, float maxPosition)
+    {
+        while (true)
+        {
+            go.localPosition = new Vector3(go.localPosition.x, go.localPosition.y, minPosition + Mathf.PingPong(3f * Time.time, maxPosition - minPosition));
+            yield return null;
+        }
+    }
+
+    void Update()
+    {
+        RotateCoin();
+        RespawnRoads();
+
+        if (isAvoidanceLevel)
+        {
+            RespawnObstacles();
+        }
+        else
+        {
+            RespawnObstaclesCollect();
+        }
+
+        if (beginCoin >= 20)
+        {
+            var position = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length / 2 * obstacleDistance + obstacleDistance / 2, 0f);
+            RespawnCoin(position, false, 4);
+            beginCoin = 0;
+        }
+
+        if (levelSettings.hasJymkhana)
+        {
+            if (beginPillar >= limitPillarCount && roads[currentRoad].road.CompareTag("Wall Tap Left") == false && roads[currentRoad].road.CompareTag("Wall Tap Right") == false && roads[nextRoad].road.CompareTag("Wall Tap Left") == false && roads[nextRoad].road.CompareTag("Wall Tap Right") == false
+               && is360 == false)
+            {
+                if (currentBallDelay == ballDelay)
+                {
+                    RespawnPillar();
+                    beginPillar = 0;
+                    isPillar = true;    
+                    currentBallDelay = 0;
+                }
+                else
+                {
+                    currentBallDelay++;
+                    beginPillar = 0;
+                }
+            }
+
+        }
+
+        if (beginTurn360 >= 15)
+        {
+            if (roads[currentRoad].road.CompareTag("Wall Tap Left") == false && roads[currentRoad].road.CompareTag("Wall Tap Right") == false && roads[nextRoad].road.CompareTag("Wall Tap Left") == false && roads[nextRoad].road.CompareTag("Wall Tap Right") == false && isPillar == false)
+            {
+                if (currentTurn360Delay == turn360Delay)
+                {
+                    RespawnTurn360();
+
+                    var chance = UnityEngine.Random.Range(0, 101);
+
+                    if (chance < coinChance)
+                    {
+                        RespawnCoin(turn360.transform.localPosition, false, 2);
+                    }
+
+                    print("Turn 360 " + chance);
+
+                    beginTurn360 = 0;
+                    is360 = true;
+                    currentTurn360Delay = 0;
+                }
+                else
+                {
+                    currentTurn360Delay++;
+                    beginTurn360 = 0;
+                }
+                
+            }
+        }
+
+        if (isGameStartedFirstTime)
+        {
+            if (isTutorial360 == false && GameManager.instance.IsGameStarted() && isShowntutorial360 == false)
+            {
+                RespawnTurn360();
+                isTutorial360 = true;
+                is360 = true;
+            }
+
+            if (isShowntutorial360 == false && Vector3.Distance(currentCar.transform.position, turn360.transform.position) < 20)
+            {
+                GameManager.instance.SetSecondTutorial();
+                isShowntutorial360 = true;
+            }
+        }
+
+        if (setFirstPowerUp == false)
+        {
+            if (roadPos.position.z > GameManager.instance.GetStartRoadPosition() + firstPowerUpPosition)
+            {
+                setFirstPowerUp = true;
+                GameManager.instance.ExecuteOnRespawnPowerUps(firstPowerUp);
+            }
+        }
+        if (setSecondPowerUp == false)
+        {
+            if (roadPos.position.z > GameManager.instance.GetStartRoadPosition() + secondPowerUpPosition)
+            {
+                setSecondPowerUp = true;
+                GameManager.instance.ExecuteOnRespawnPowerUps(secondPowerUp);
+            }
+        }
+        
+        if(setSectetCarObstacle == false)
+        {
+            if (roadPos.position.z > GameManager.instance.GetStartRoadPosition() + 10000)
+            {
+                setSectetCarObstacle = true;
+                RespawnSecretCarObstacle();
+            }
+        }
+
+        if(hasMagnet)
+        {
+            Magnet();
+        }
+    }
+
+    private void Magnet()
+    {
+        ratio += Time.deltaTime / 130f;
+        for (int i = 0; i < coins.Length; i++)
+        {
+            if(coins[i].activeInHierarchy && Vector3.Distance(currentCar.transform.position, coins[i].transform.position) < 50)
+            {
+                coins[i].transform.position = Vector3.Lerp(coins[i].transform.position, currentCar.transform.position, ratio);
+            }
+        }
+
+        for (int i = 0; i < powerUps.Length; i++)
+        {
+            if (powerUps[i].activeInHierarchy && Vector3.Distance(currentCar.transform.position, powerUps[i].transform.position) < 60)
+            {
+                powerUps[i].transform.position = Vector3.Lerp(powerUps[i].transform.position, currentCar.transform.position, ratio);
+            }
+        }
+    }
+  
+    private void RespawnRoads()
+    {
+        if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
+        {
+            if (GameManager.instance.IsWallTapFinished() && GameManager.instance.IsWallTap())
+            {
+                isWallTapWin = true;
+                FinishedWallTapWin();
+            }
+
+            if (roadPos.position.z > begin + 170 && !isWallTapWin)
+            {
+                GameManager.instance.WallTapStageFinished(false);
+                FinishedWallTapLose();
+            }
+        }
+
+        if (roadPos.position.z > begin + 205)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") || roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            {
+                SettingWallTapStage();
+                begin += 230;
+                isWallTapWin = false;
+                GameManager.instance.WallTapStageFinished(false);
+            }
+            else
+            {
+                begin += 230;
+            }
+
+            roads[currentRoad].road.SetActive(false);
+
+            currentRoad = nextRoad;
+
+            roadIndexes.Remove(currentRoad);
+
+            if (isGameStartedFirstTime && !isFirstWallTap)
+            {
+                nextRoad = FirstRandomWallTap();
+            }
+            else
+            {
+                nextRoad = RandomizeRoads(currentRoad);
+            }                 
+                
+            nextRoad = roadIndexes[nextRoad];
+
+            roadIndexes.Add(currentRoad);
+
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") || roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            {
+                roads[nextRoad].road.transform.localPosition = new Vector3(0, begin + 230, 0);
+
+                for (int i = 0; i < 2; i++)
+                {
+                    var chance = UnityEngine.Random.Range(0, 101);
+
+                    if (chance < coinChance)
+                    {
+                        RespawnCoin(roads[nextRoad].road.transform.localPosition, true, i);
+                    }
+
+                    print("Wall Tap Coin " + chance);
+                }
+            }
+            else
+            {
+                roads[nextRoad].road.transform.localPosition = new Vector3(0, begin + 230, 0);
+            }
+
+            roads[nextRoad].road.SetActive(true);
+        }
+    }
+
+    private int RandomizeRoads(int currentRoad)
+    {
+        var canGenerate = false;
+        var randomIndex = -1;
+
+        if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right") || !GameManager.instance.IsGameStarted())
+        {        
+            while (!canGenerate)
+            {
+                randomIndex = UnityEngine.Random.Range(0, roadIndexes.Count);
+
+                if (!roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Left") && !roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Right"))
+                {
+                    canGenerate = true;
+                }
+            }
+        }
+        else
+        {
+            while (!canGenerate)
+            {
+                randomIndex = UnityEngine.Random.Range(0, roadIndexes.Count);
+
+                if (roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Left") || roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Right"))
+                {
+                    if (currentWallTapRandomDelay == wallTapRandomDelay)
+                    {
+                        canGenerate = true;
+                        currentWallTapRandomDelay = 0;
+                    }
+                    else
+                    {
+                        currentWallTapRandomDelay++;
+                    }
+                }
+                else
+                {
+                    canGenerate = true;
+                }
+            }
+        }
+
+        return randomIndex;
+    }
+
+    private int FirstRandomWallTap()
+    {
+        var canGenerate = false;
+        var randomIndex = -1;
+
+        while (!canGenerate)
+        {
+            randomIndex = UnityEngine.Random.Range(0, roadIndexes.Count);
+
+            if(!GameManager.instance.IsGameStarted())
+            {
+                if (!roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Left") && !roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Right"))
+                {
+                    canGenerate = true;
+                }
+            }
+            else
+            {
+                if (roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Left") || roads[roadIndexes[randomIndex]].road.CompareTag("Wall Tap Right"))
+                {
+                    canGenerate = true;
+                }
+            }
+        }
+        isFirstWallTap = true;
+        return randomIndex;
+    }
+
+    private void RespawnObstaclesCollect()
+    {
+        startWallTapObstaclesOffset = begin;
+        finishWallTapObstacleOffset = begin + 50 + 5 * obstacleDistance;
+
+        if (roadPos.position.z > beginObstacle + 10)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, 11.3f, -3);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+                }
+            }
+            else if (roads[nextRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, -3, 11.3f);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+                }
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, 11.3f, -3);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+                }
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                if (obstacles[currentObstacle].CompareTag("Obstacle"))
+                {
+                    CalculateObstaclePosition(1, 1, -3, 11.3f);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+                }
+            }
+            else if (is360)
+            {
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+                limitObstaclesCount++;
+                if (limitObstaclesCount >= 5)
+                {
+                    is360 = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else if (isPillar)
+            {
+                if (random == 0)
+                {
+                    CalculateObstaclePosition(0, 1, commonObstaclesBound, commonObstaclesBound);             
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 0, commonObstaclesBound, commonObstaclesBound);
+                }
+
+                limitObstaclesCount++;
+                if (limitObstaclesCount >= 4)
+                {
+                    isPillar = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else
+            {
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+            }
+
+            if (currentObstacle < obstacles.Length - 1)
+            {
+                currentObstacle++;
+
+                if(obstacles[currentObstacle].activeInHierarchy == true)
+                {
+                    beginPillar++;
+                    beginTurn360++;
+                    beginCoin++;
+                }
+            }
+            else
+            {
+                currentObstacle = 0;
+            }
+
+            if (obstacles[currentObstacle].CompareTag("Zombie") == true && obstacles[currentObstacle].activeInHierarchy == true)
+            {
+                obstacles[currentObstacle].GetComponent<Animator>().Play("Zombie_Walk");
+            }
+
+            beginObstacle += obstacleDistance;
+        }
+    }
+
+    private void RespawnObstacles()
+    {
+        if (obstacleDistance == 20)
+        {
+            startWallTapObstaclesOffset = begin;
+            finishWallTapObstacleOffset = begin + 50 + 5 * obstacleDistance;
+        }
+        else
+        {
+            startWallTapObstaclesOffset = begin + 40;
+            finishWallTapObstacleOffset = begin + 50 + 5 * obstacleDistance;
+        }
+
+        if (roadPos.position.z > beginObstacle + 10)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                CalculateObstaclePosition(1, 0, commonObstaclesBound, commonObstaclesBound);
+            }
+            else if (roads[nextRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z > startWallTapObstaclesOffset)
+            {
+                CalculateObstaclePosition(0, 1, commonObstaclesBound, commonObstaclesBound);
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                CalculateObstaclePosition(1, 0, commonObstaclesBound, commonObstaclesBound);
+            }
+            else if (roads[currentRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z < finishWallTapObstacleOffset)
+            {
+                CalculateObstaclePosition(0, 1, commonObstaclesBound, commonObstaclesBound);
+            }
+            else if (is360)
+            {
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+                limitObstaclesCount++;
+                if (limitObstaclesCount >= 5)
+                {
+                    is360 = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else if (isPillar)
+            {
+                if (random == 0)
+                {
+                    CalculateObstaclePosition(0, 1, commonObstaclesBound, commonObstaclesBound);
+                }
+                else
+                {
+                    CalculateObstaclePosition(1, 0, commonObstaclesBound, commonObstaclesBound);
+                }
+
+                limitObstaclesCount++;
+                if (limitObstaclesCount >= 4)
+                {
+                    isPillar = false;
+                    limitObstaclesCount = 0;
+                }
+            }
+            else
+            {
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
+            }
+
+            if (currentObstacle < obstacles.Length - 1)
+            {
+                currentObstacle++;
+
+                if (obstacles[currentObstacle].activeInHierarchy == true)
+                {
+                    beginPillar++;
+                    beginTurn360++;
+                    beginCoin++;
+                }
+            }
+            else
+            {
+                currentObstacle = 0;
+            }
+
+            if (obstacles[currentObstacle].CompareTag("Zombie") == true && obstacles[currentObstacle].activeInHierarchy == true)
+            {
+                obstacles[currentObstacle].GetComponent<Animator>().Play("Zombie_Walk");
+            }
+
+            beginObstacle += obstacleDistance;         
+        }
+    }
+
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 14, float rightBound = 14)
+    {
+        if (is360)
+        {
+            if (UnityEngine.Random.value < 0.5f)
+            {
+                obstacles[currentObstacle].transform.localPosition = new Vector3(UnityEngine.Random.Range(-leftBound * leftPosition, -rightBound * rightPosition), beginObstacle + obstacles.Length * obstacleDistance, 0.0f);
+            }
+            else
+            {
+                obstacles[currentObstacle].transform.localPosition = new Vector3(UnityEngine.Random.Range(rightBound * leftPosition, leftBound * rightPosition), beginObstacle + obstacles.Length * obstacleDistance, 0.0f);
+            }
+        }
+        else
+        {
+            obstacles[currentObstacle].transform.localPosition = new Vector3(UnityEngine.Random.Range(-leftBound * leftPosition, rightBound * rightPosition), beginObstacle + obstacles.Length * obstacleDistance, 0.0f);
+        }
+
+        if (GameManager.instance.IsGameStarted())
+        {
+            if (!GameManager.instance.GetIsHideObstacles())
+            {
+                obstacles[currentObstacle].SetActive(true);
+            }
+
+            if (isAvoidanceLevel)
+            {
+                GameManager.instance.IncreaseScore();
+            }
+        }
+    }
+
+    private void RespawnPowerUp(int powerUpIndex)
+    {
+        if (powerUpIndex == firstPowerUp)
+        {
+            powerUps[firstPowerUp].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, 1.25f);
+            powerUps[firstPowerUp].gameObject.SetActive(true);
+
+            StartCoroutine(Shaking(powerUps[firstPowerUp].transform, powerUps[firstPowerUp].transform.localPosition.z, 2f));
+        }
+        else
+        {
+            powerUps[secondPowerUp].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, 1.25f);
+            powerUps[secondPowerUp].gameObject.SetActive(true);
+
+            StartCoroutine(Shaking(powerUps[secondPowerUp].transform, powerUps[secondPowerUp].transform.localPosition.z, 2f));
+        }
+    }
+
+    private void DisappearingObstacles()
+    {
+        for (int i = 0; i < obstacles.Length; i++)
+        {
+            obstacles[i].SetActive(false);
+        }
+    }
+
+    private void RespawnPillar()
+    {
+        random = UnityEngine.Random.Range(0, 2);
+        if (random == 0)
+        {
+            if (pillars[random] == null)
+            {
+                InstantiatePillar(new Vector3(-20.2f, beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, -4.6f), roadPos.transform);
+            }
+            else
+            {
+                pillars[random].transform.localPosition = new Vector3(-20.2f, beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, -4.6f);
+            }
+
+            pillars[random].SetActive(true);
+            pillars[random + 1].SetActive(false);
+
+            var chance = UnityEngine.Random.Range(0, 101);
+
+            if (chance < coinChance)
+            {
+                RespawnCoin(new Vector3(-10f, pillars[random].transform.localPosition.y, 0f), false, 3);
+            }
+
+            print("Pillars Coin " + chance);
+        }
+        else
+        {
+            if (pillars[random] == null)
+            {
+                InstantiatePillar(new Vector3(8.7f, beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, -4.6f), roadPos.transform);
+            }
+            else
+            {
+                pillars[random].transform.localPosition = new Vector3(8.7f, beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, -4.6f);
+            }
+
+            pillars[random].SetActive(true);
+            pillars[random - 1].SetActive(false);
+
+            var chance = UnityEngine.Random.Range(0, 101);
+
+            if (chance < coinChance)
+            {
+                RespawnCoin(new Vector3(10f, pillars[random].transform.localPosition.y, 0f), false, 3);
+            }
+
+            print("Pillars Coin " + chance);
+        }   
+    }
+
+    private void RespawnTurn360()
+    {
+        
+        turn360.transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, 1.25f);
+        turn360.gameObject.SetActive(true);
+    }
+
+    private void RespawnCoin(Vector3 position, bool wallTap, int index)
+    {
+        if (wallTap)
+        {
+            if (roads[nextRoad].road.CompareTag("Wall Tap Left"))
+            {             
+                coins[index].transform.localPosition = new Vector3(UnityEngine.Random.Range(12f, 13f), position.y + 20+ index * 100, 0f);
+                coins[index].gameObject.SetActive(true);
+            }
+            else if (roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            {            
+                coins[index].transform.localPosition = new Vector3(UnityEngine.Random.Range(-12f, -11f), position.y + 20 + index * 100, 0f);
+                coins[index].gameObject.SetActive(true);
+            }
+        }
+        else
+        {            
+            coins[index].transform.localPosition = new Vector3(UnityEngine.Random.Range(position.x - 1.5f, position.x + 1.5f), position.y + 2 * obstacleDistance, 0f);
+            coins[index].gameObject.SetActive(true);
+        }
+    }
+
+    private void RespawnCoinsHiding()
+    {     
+        for (int i = 5; i < coins.Length; i++)
+        {
+            if(isAvoidanceLevel)
+            {
+                coins[i].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length / 2 * obstacleDistance + obstacleDistance / 2 + i * 2 * obstacleDistance, 0f);
+            }
+            else
+            {
+                coins[i].transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length / 2 * obstacleDistance + obstacleDistance / 2 + i * obstacleDistance, 0f);
+            }
+
+            coins[i].SetActive(true);
+        }
+    }
+
+    private void RotateCoin()
+    {
+        for(int i = 0; i < coins.Length; i++)
+        {
+            coins[i].transform.Rotate(new Vector3(0, 10, 0));
+        }
+    }
+
+    private void RespawnSecretCarObstacle()
+    {
+
+        secretCarObstacle.transform.localPosition = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + obstacles.Length * obstacleDistance + obstacleDistance / 2, 1.25f);
+        secretCarObstacle.gameObject.SetActive(true);
+    }
+
+    private void SettingWallTapStage()
+    {
+        GameManager.instance.WallTapZoneIn();
+
+        if (tutorialWallTapCount < 2 && tutorialWallTapCount > 0)
+        {
+            GameManager.instance.ShowWallTapTutorial();
+        }      
+    }
+
+    private void TutorialWallTap()
+    {
+        int index;
+
+        if(roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
+        {
+            index = currentRoad;
+        }
+        else
+        {
+            index = nextRoad;
+        }
+
+        if (tutorialWallTapCount < 2)
+        {
+            if (roads[index].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
+            {
+                if (currentCar.GetComponent<CarControllerMobile>().enabled == false)
+                {
+                    StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateToWall(11.9f, -11.25f));
+                }
+                else
+                {
+                    StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateToWall(11.9f, -11.25f));
+                }
+
+                GameManager.instance.WallTapStage(true);
+
+                tutorialWallTapCount++;
+                PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
+            }
+            else if (roads[index].road.CompareTag("Wall Tap Right") && currentCar.transform.position.x < 0)
+            {
+                if (currentCar.GetComponent<CarControllerMobile>().enabled == false)
+                {
+                    StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateToWall(11.9f, -11.25f));
+                }
+                else
+                {
+                    StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateToWall(11.9f, -11.25f));
+                }
+
+                GameManager.instance.WallTapStage(true);
+
+                tutorialWallTapCount++;
+                PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
+            }
+        }
+    }
+
+    private void FinishedWallTapLose()
+    {
+        if (GameManager.instance.IsWallTap())
+        {
+            GameManager.instance.WallTapStage(false);
+
+            if(currentCar.GetComponent<CarControllerMobile>().enabled == false)
+            {
+                StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateFromWall());
+            }
+            else
+            {
+                StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateFromWall());
+            }
+            
+            GameManager.instance.FinishWallTap("Try again later!");
+            GameManager.instance.WallTapStageFinished(true);
+        }
+        else
+        {
+            GameManager.instance.FinishWallTap("Try again later!");
+            GameManager.instance.WallTapStageFinished(true);
+        }
+
+       }
+
+    private void FinishedWallTapWin()
+    {
+        GameManager.instance.WallTapStage(false);
+        if (currentCar.GetComponent<CarControllerMobile>().enabled == false)
+        {
+            StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateFromWall());
+        }
+        else
+        {
+            StartCoroutine(currentCar.GetComponent<CarControllerMobile>().TranslateFromWall());
+        }
+
+        GameManager.instance.IncreaseQuest(QuestInfo.Type.WallTap);     
+    }
+}
