@@ -150,6 +150,7 @@ public class SpawnManagerAuBeach : MonoBehaviour
         }
 
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
         coins = new GameObject[9];
         InstantiateCoin();
 

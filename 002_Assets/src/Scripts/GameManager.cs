@@ -655,10 +655,7 @@ public class GameManager : MonoBehaviour
             adsShownCount++;
             PlayerPrefs.SetInt("AdsShownCount", adsShownCount);
 
-            if(currentQuest.type == QuestInfo.Type.Ads)
-            {
-                IncreaseQuest(QuestInfo.Type.Ads);
-            }
+            IncreaseQuest(QuestInfo.Type.Ads);
 
             Analytics.CustomEvent("Shown Ads", new Dictionary<string, object>
                   {
@@ -1411,10 +1408,7 @@ public class GameManager : MonoBehaviour
 
             adsShownCount++;
             PlayerPrefs.SetInt("AdsShownCount", adsShownCount);
-            if (currentQuest.type == QuestInfo.Type.Ads)
-            {
-                IncreaseQuest(QuestInfo.Type.Ads);
-            }
+            IncreaseQuest(QuestInfo.Type.Ads);
 
             Analytics.CustomEvent("Shown Ads", new Dictionary<string, object>
                   {
@@ -1790,7 +1784,7 @@ public class GameManager : MonoBehaviour
                 int raceIndex = 0;
                 if (carsSO[PlayerPrefs.GetInt("TempCar")].level.Length != 1)
                 {
-                    raceIndex = UnityEngine.Random.Range(0, 3);
+                    raceIndex = UnityEngine.Random.Range(0, carsSO[PlayerPrefs.GetInt("TempCar")].level.Length);
                 }
                 SceneFader.instance.FadeIn(carsSO[PlayerPrefs.GetInt("TempCar")].level[raceIndex].ToString(), 2f);
             }
@@ -1961,7 +1955,7 @@ public class GameManager : MonoBehaviour
 
         int questIndex;
 
-        if (firstQuests < 5)
+        if (firstQuests < 5 && firstQuests < possibleQuest.Count)
         {
             questIndex = firstQuests;
             firstQuests++;
@@ -1974,7 +1968,7 @@ public class GameManager : MonoBehaviour
 
         PlayerPrefs.SetInt("Current Quest", possibleQuest[questIndex]);
         PlayerPrefs.SetInt("Car" + carIndex + "Set Quest", possibleQuest[questIndex]);
-        PlayerPrefs.SetInt("Car" + carIndex + "Quest" + possibleQuest[questIndex] + "Current", 0);
+        PlayerPrefs.SetInt("Car" + carIndex + "Quest" + quests[possibleQuest[questIndex]] + "Current", 0);
         PlayerPrefs.SetInt("Car" + carIndex + "Has Quest", 1);
     }
 
@@ -2030,7 +2024,7 @@ public class GameManager : MonoBehaviour
 
         if (carsSO[PlayerPrefs.GetInt("Current Car")].level.Length != 1)
         {
-            raceIndex = UnityEngine.Random.Range(0, 3);
+            raceIndex = UnityEngine.Random.Range(0, carsSO[PlayerPrefs.GetInt("Current Car")].level.Length);
         }
 
         SceneFader.instance.FadeIn(carsSO[PlayerPrefs.GetInt("Current Car")].level[raceIndex].ToString(), 1);

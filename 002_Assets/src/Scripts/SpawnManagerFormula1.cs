@@ -129,6 +129,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
         }
 
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
         coins = new GameObject[9];
         InstantiateCoin();
 

@@ -132,6 +132,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
             InstantiatePillar(new Vector3(6f, 0, 100f), roadPos.transform);
         }
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
         coins = new UnityEngine.GameObject[9];
         InstantiateCoin();
 

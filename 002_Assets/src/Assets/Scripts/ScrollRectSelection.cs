@@ -526,7 +526,7 @@ public class ScrollRectSelection : MonoBehaviour {
 			}
 			PlayerPrefs.SetInt("Current Quest", questList[index]);
 			PlayerPrefs.SetInt("Car" + carIndex + "Set Quest", questList[index]);
-			PlayerPrefs.SetInt("Car" + carIndex + "Quest" + questList[index] + "Current", 0);
+			PlayerPrefs.SetInt("Car" + carIndex + "Quest" + quests[questList[index]] + "Current", 0);
 			PlayerPrefs.SetInt("Car" + carIndex + "Has Quest", 1);
 		}
 	}

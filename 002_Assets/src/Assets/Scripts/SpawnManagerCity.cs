@@ -145,6 +145,7 @@ public class SpawnManagerCity : MonoBehaviour
         }
 
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
 
         coins = new GameObject[9];
         InstantiateCoin();

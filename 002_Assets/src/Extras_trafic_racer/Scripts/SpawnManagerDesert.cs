@@ -148,6 +148,7 @@ public class SpawnManagerDesert : MonoBehaviour
             InstantiatePillar(new Vector3(6, 0f, 100), roadPos.transform);
         }
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
         coins = new GameObject[9];
         InstantiateCoin();
 

@@ -162,6 +162,7 @@ public class SpawnManagerPort : MonoBehaviour
         }
 
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
 
         coins = new GameObject[9];
         InstantiateCoin();

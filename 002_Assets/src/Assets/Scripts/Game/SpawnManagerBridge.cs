@@ -128,6 +128,7 @@ public class SpawnManagerBridge : MonoBehaviour {
         }
 
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
 
         coins = new GameObject[9];
         InstantiateCoin();

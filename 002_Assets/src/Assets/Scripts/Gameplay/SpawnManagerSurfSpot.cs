@@ -177,6 +177,7 @@ public class SpawnManagerSurfSpot : MonoBehaviour
 
         //360
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
 
         //coin
         InstantiateCoin();

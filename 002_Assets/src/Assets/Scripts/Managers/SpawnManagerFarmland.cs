@@ -137,6 +137,7 @@ public class SpawnManagerFarmland : MonoBehaviour
         }
 
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
 
         coins = new GameObject[9];
         InstantiateCoin();

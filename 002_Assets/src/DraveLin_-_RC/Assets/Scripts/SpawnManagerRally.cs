@@ -124,6 +124,7 @@ public class SpawnManagerRally : MonoBehaviour
         {
             InstantiateTurn360();
         }
+        InstatiateSecretCarObstacle();
 
         coins = new GameObject[8];
 

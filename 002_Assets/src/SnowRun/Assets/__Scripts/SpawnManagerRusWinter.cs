@@ -162,6 +162,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
             InstantiatePillar(new Vector3(6f, 0f, 100f), roadPos.transform);
         }
         InstantiateTurn360();
+        InstatiateSecretCarObstacle();
 
         coins = new GameObject[9];
         InstantiateCoin();

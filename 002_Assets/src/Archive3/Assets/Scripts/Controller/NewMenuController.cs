@@ -197,7 +197,7 @@ public class NewCarMenuController : MonoBehaviour {
         {
             int randomQuest;
 
-            if (firstQuests < 5)
+            if (firstQuests < 5 && firstQuests < notRandomizedQuests.Count)
             {
                 randomQuest = firstQuests;
 
@@ -212,7 +212,7 @@ public class NewCarMenuController : MonoBehaviour {
 
             PlayerPrefs.SetInt("Current Quest", notRandomizedQuests[randomQuest]);
             PlayerPrefs.SetInt("Car" + carIndex + "Set Quest", notRandomizedQuests[randomQuest]);
-            PlayerPrefs.SetInt("Car" + carIndex + "Quest" + notRandomizedQuests[randomQuest] + "Current", 0);
+            PlayerPrefs.SetInt("Car" + carIndex + "Quest" + quests[notRandomizedQuests[randomQuest]] + "Current", 0);
 
             PlayerPrefs.SetInt("Car" + carIndex + "Has Quest", 1);
         }

@@ -3,6 +3,17 @@ using UnityEngine;
 
 namespace Tellafen.FarlandSkies.LowPoly.DotParams
 {
+    [System.Serializable]
+    public class MoonParam
+    {
+        public float Time;
+        public Color TintColor = Color.gray;
+        public Color LightColor = Color.gray;
+
+        [Range(0.0f, 8.0f)]
+        public float LightIntencity = 1.0f;
+    }
+
     public class MoonParamsList : DotParamsList<MoonParam>
     {
         public MoonParamsList(int capacity) : base(capacity)

@@ -1,0 +1,5 @@
+// The engine sound set of a car; SoundManager indexes its engine clips by (int)EngineType.
+public enum EngineType
+{
+    Default
+}

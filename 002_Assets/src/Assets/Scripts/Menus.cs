@@ -1,0 +1,9 @@
+// The menu scenes. Each value's name is the name of its scene (loaded by ToString()).
+public enum Menus
+{
+    MainMenu,
+    Cars,
+    Roulette,
+    Settings,
+    RouletteNewCar
+}
