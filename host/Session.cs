@@ -18,6 +18,9 @@ public class Session
     public readonly bool touch;
     // A line the scene adds to "show" (where the player object is).
     public Func<string> status;
+    // A scene loaded at the end of the last frame has not had its first frame (Start) yet; Unity
+    // delivers input only in a frame, after Start, so a click or pointer event waits for that frame.
+    bool unstarted;
 
     public Session(TextWriter output, int seed, string prefsFile, bool touch)
     {
@@ -47,6 +50,7 @@ public class Session
         Engine.sceneBuilder = name =>
         {
             status = null;
+            unstarted = true;
             if (!scenes.TryGetValue(name, out Action build))
             {
                 output.WriteLine("Scene " + name + " is not built");
@@ -76,7 +80,11 @@ public class Session
         {
             case "load":
                 if (!scenes.ContainsKey(arg)) output.WriteLine("Scene " + arg + " is not built");
-                else Engine.LoadSceneNow(arg);
+                else
+                {
+                    Engine.LoadSceneNow(arg);
+                    Frames(1);
+                }
                 break;
             case "frames":
                 Frames(int.Parse(arg, CultureInfo.InvariantCulture));
@@ -129,7 +137,11 @@ public class Session
 
     public void Frames(int count)
     {
-        for (int i = 0; i < count && !Quit; i++) Engine.Step();
+        for (int i = 0; i < count && !Quit; i++)
+        {
+            unstarted = false;
+            Engine.Step();
+        }
     }
 
     // Active and not under a hidden CanvasGroup (alpha 0).
@@ -147,6 +159,7 @@ public class Session
 
     void Click(string name)
     {
+        if (unstarted) Frames(1);
         Button button = Active().Select(go => go.GetComponent<Button>()).FirstOrDefault(b => b != null && b.gameObject.name == name);
         if (button == null) output.WriteLine("no active button " + name);
         else if (!button.interactable || !button.enabled) output.WriteLine(name + " is not interactable");
@@ -155,6 +168,7 @@ public class Session
 
     void Pointer(string name, bool down)
     {
+        if (unstarted) Frames(1);
         GameObject go = Active().FirstOrDefault(o => o.name == name);
         if (go == null)
         {

@@ -5,6 +5,7 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
+using System.Net;
 using System.Net.Http;
 using System.Threading.Tasks;
 
@@ -182,7 +183,24 @@ namespace UnityEngine
     // A real HTTP GET (HttpClient, so the usual proxy variables apply); offline it ends with error set.
     public class WWW
     {
-        static readonly HttpClient client = new HttpClient { Timeout = TimeSpan.FromSeconds(10) };
+        static readonly HttpClient client = new HttpClient(new HttpClientHandler { Proxy = new EnvironmentProxy() }) { Timeout = TimeSpan.FromSeconds(10) };
+
+        // http_proxy is read at every request (.NET's default reads it once per process), so each
+        // session of a test process, and a test's local responder, gets its own.
+        class EnvironmentProxy : IWebProxy
+        {
+            public ICredentials Credentials { get; set; }
+
+            static Uri Current()
+            {
+                string proxy = Environment.GetEnvironmentVariable("http_proxy") ?? Environment.GetEnvironmentVariable("HTTP_PROXY");
+                return string.IsNullOrEmpty(proxy) ? null : new Uri(proxy);
+            }
+
+            public Uri GetProxy(Uri destination) => Current();
+
+            public bool IsBypassed(Uri host) => Current() == null;
+        }
         readonly Task<string> request;
 
         public string url { get; }
