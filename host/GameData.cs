@@ -78,10 +78,12 @@ public class GameData
         s.level = levels;
         bool generic = levels[0] == Levels.Touge || levels[0] == Levels.Wardesert || levels[0] == Levels.Zombieland;
         bool rally = levels[0] == Levels.Rally;
-        // The generic SpawnManager's tiles are 186 long and carry their wall-tap tags; the others' are 230.
+        // Stretches of road each tile covers, measured along the road from its pivot, so that the tiles the spawn
+        // managers place meet: 230-long tiles switched at +205 (also when turned round in Rally); the generic
+        // SpawnManager's 186-long tiles and its 287.2-long wall-tap tiles placed at +95.2, which carry their tags.
         s.roads = generic
-            ? new[] { Road(name + "Road", 186, null), Road(name + "RoadWallTapLeft", 192, "Wall Tap Left"), Road(name + "RoadWallTapRight", 192, "Wall Tap Right") }
-            : new[] { Road(name + "Road", 230, null), Road(name + "Road2", 230, null), Road(name + "Road3", 230, null) };
+            ? new[] { Road(name + "Road", 0f, 186f, null), Road(name + "RoadWallTapLeft", 90.8f, 378f, "Wall Tap Left"), Road(name + "RoadWallTapRight", 90.8f, 378f, "Wall Tap Right") }
+            : new[] { Road(name + "Road", -34.32f, 195.68f, null), Road(name + "Road2", -34.32f, 195.68f, null), Road(name + "Road3", -34.32f, 195.68f, null) };
         var obstacles = new List<GameObject>();
         if (levels[0] == Levels.Zombieland)
         {
@@ -125,8 +127,8 @@ public class GameData
         return go;
     }
 
-    // Positions below are in the road's space (children of RoadPos): x across (+x is screen-left),
-    // y along the road, z up.
+    // Pick-ups are turned with the road (RoadPos): x across (+x is screen-left), y along the road, z up.
+    // Obstacles, zombies, pillars and road tiles keep the world's axes: x across, y up, z along.
     static GameObject Obstacle(string name)
     {
         var go = new GameObject(name) { tag = "Obstacle" };
@@ -161,21 +163,24 @@ public class GameData
         return pillar;
     }
 
-    static GameObject Road(string name, float length, string wallTapTag)
+    // Road tiles keep the world's axes (the spawn managers instantiate them unrotated): x across, y up, and the
+    // road runs along -z, from -from to -to.
+    static GameObject Road(string name, float from, float to, string wallTapTag)
     {
         var road = new GameObject(name);
         if (wallTapTag != null) road.tag = wallTapTag;
+        float middle = -(from + to) / 2f, length = to - from;
         foreach (string arrow in new[] { "LeftArrow", "RightArrow" })
         {
-            GameObject a = Child(arrow, road, new Vector3(arrow == "LeftArrow" ? 8f : -8f, length / 2f, 0.1f));
+            GameObject a = Child(arrow, road, new Vector3(arrow == "LeftArrow" ? 8f : -8f, 0.1f, middle));
             MeshRenderer r = a.AddComponent<MeshRenderer>();
             r.materials = new[] { new Material { name = "ArrowOn" }, new Material { name = "ArrowOff" } };
             a.AddComponent<ArrowMaterialChanger>();
         }
-        GameObject left = Child("LeftBorder", road, new Vector3(13.6f, length / 2f, 1f));
-        Box(left, new Vector3(1f, length, 4f), true);
-        GameObject right = Child("RightBorder", road, new Vector3(-12.9f, length / 2f, 1f));
-        Box(right, new Vector3(1f, length, 4f), true);
+        GameObject left = Child("LeftBorder", road, new Vector3(13.6f, 1f, middle));
+        Box(left, new Vector3(1f, 4f, length), true);
+        GameObject right = Child("RightBorder", road, new Vector3(-12.9f, 1f, middle));
+        Box(right, new Vector3(1f, 4f, length), true);
         if (wallTapTag == "Wall Tap Left") left.tag = "Wall Tap";
         if (wallTapTag == "Wall Tap Right") right.tag = "Wall Tap";
         return road;
