@@ -1,9 +1,4 @@
 using System;
-using System.IO;
-using System.Net;
-using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
@@ -11,44 +6,6 @@ using Xunit;
 // Jobs 8-10: the Cars menu, the roulette and the new-car screen.
 public class GarageTests
 {
-    // Internet for the game's checks: a local responder answering 200, reached through http_proxy.
-    sealed class Online : IDisposable
-    {
-        readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
-
-        public Online()
-        {
-            listener.Start();
-            Environment.SetEnvironmentVariable("http_proxy", "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
-            Task.Run(Serve);
-        }
-
-        async Task Serve()
-        {
-            try
-            {
-                while (true)
-                {
-                    using TcpClient client = await listener.AcceptTcpClientAsync();
-                    NetworkStream stream = client.GetStream();
-                    var reader = new StreamReader(stream);
-                    while (!string.IsNullOrEmpty(await reader.ReadLineAsync())) { }
-                    await stream.WriteAsync(Encoding.ASCII.GetBytes("HTTP/1.1 200 OK\r\nContent-Length: 2\r\nConnection: close\r\n\r\nok"));
-                }
-            }
-            catch (Exception)
-            {
-                // stopped
-            }
-        }
-
-        public void Dispose()
-        {
-            Environment.SetEnvironmentVariable("http_proxy", null);
-            listener.Stop();
-        }
-    }
-
     [Fact]
     public void NextPreviousAndGroupButtonsShowNumberNameAndRarity()
     {
@@ -94,7 +51,7 @@ public class GarageTests
     [Fact]
     public void DeclinedPurchaseLeavesTheCarLocked()
     {
-        using var online = new Online();
+        using var online = new Play.Online();
         var p = new Play();
         string s = p.Do("load Cars", "frames 2", "click rightButton", "seconds 1", "click purchaseButton", "show");
         Assert.Contains("priceText: $1.99", s);
@@ -106,7 +63,7 @@ public class GarageTests
     [Fact]
     public void PaidPurchaseUnlocksTheCarAndRefreshesTheGarage()
     {
-        using var online = new Online();
+        using var online = new Play.Online();
         var p = new Play();
         StoreStandIn.SetPaying(true);
         try
@@ -125,7 +82,7 @@ public class GarageTests
     [Fact]
     public void PaidMagnetLightsItsIcon()
     {
-        using var online = new Online();
+        using var online = new Play.Online();
         var p = new Play();
         StoreStandIn.SetPaying(true);
         try
@@ -148,7 +105,7 @@ public class GarageTests
     [Fact]
     public void AdsCarUnlocksAtItsTarget()
     {
-        using var online = new Online();
+        using var online = new Play.Online();
         var p = new Play();
         string s = p.Do("load Cars", "frames 2", "click epicButton", "click leftButton", "seconds 1",
             "click adsPurchaseButton", "click adsPurchaseButton", "show");
