@@ -78,6 +78,27 @@ public class RuleTests
     }
 
     [Fact]
+    public void RoadArrowsAndTheSpinButtonAnimateWhileActive()
+    {
+        var p = Returning(1);
+        p.Do("load Touge", "frames 2");
+        Renderer arrow = System.Linq.Enumerable.First(Engine.SceneObjects(), go => go.activeInHierarchy && go.GetComponent<ArrowMaterialChanger>() != null).GetComponent<Renderer>();
+        string first = arrow.materials[0].name;
+        p.Do("seconds 0.35");
+        Assert.NotEqual(first, arrow.materials[0].name);
+
+        PlayerPrefs.SetInt("Coins", 200);
+        p.Do("load Roulette", "frames 10");
+        Transform spin = GameObject.Find("spinButton").transform;
+        Vector3 scale = spin.localScale;
+        p.Do("seconds 0.25");
+        Assert.NotEqual(scale, spin.localScale);
+        p.Do("click spinButton", "seconds 2.5");
+        Assert.Equal(Vector3.one, spin.localScale);
+        Assert.Equal(100, Play.Pref("Coins"));
+    }
+
+    [Fact]
     public void RateUsIsOfferedOnlineEveryThirdRaceFromTheFifteenthAndRemembered()
     {
         using var online = new Play.Online();
