@@ -1,4 +1,4 @@
-// Stand-in for Google Play Games (GooglePlayGames): activation is printed and recorded; sign-in and leaderboards go through UnityEngine.Social's stand-in.
+// Stand-in for Google Play Games (GooglePlayGames): activation is printed; sign-in and leaderboards go through UnityEngine.Social's stand-in.
 namespace GooglePlayGames
 {
     public class PlayGamesPlatform
@@ -8,9 +8,6 @@ namespace GooglePlayGames
         private PlayGamesPlatform()
         {
         }
-
-        // Stand-in only: whether Activate was called this session.
-        public static bool activated { get { return instance != null; } }
 
         public static PlayGamesPlatform Activate()
         {

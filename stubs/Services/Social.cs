@@ -35,9 +35,6 @@ namespace UnityEngine
 
         public static ILocalUser localUser { get { return user; } }
 
-        // Stand-in only: the best score reported to each leaderboard this session.
-        public static IReadOnlyDictionary<string, long> reportedScores { get { return best; } }
-
         // As Unity's local platform does, reporting needs a signed-in player.
         public static void ReportScore(long score, string board, Action<bool> callback)
         {

@@ -17,16 +17,6 @@ namespace UnityEngine
     {
         public int width;
         public int height;
-        public int depth;
-
-        public RenderTexture() { }
-
-        public RenderTexture(int width, int height, int depth)
-        {
-            this.width = width;
-            this.height = height;
-            this.depth = depth;
-        }
     }
 
     public class Sprite : Object

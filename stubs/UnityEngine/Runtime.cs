@@ -20,10 +20,8 @@ namespace UnityEngine
 
         public static float fixedDeltaTime { get; set; } = 0.02f;
         public static float deltaTime => inFixedStep ? fixedDeltaTime : frameDelta;
-        public static float unscaledDeltaTime => Engine.FrameTime;
         public static float time => inFixedStep ? fixedTime : frameTime;
         public static float realtimeSinceStartup { get; private set; }
-        public static int frameCount => Engine.frameCount;
 
         public static float timeScale
         {
@@ -47,7 +45,7 @@ namespace UnityEngine
         }
     }
 
-    public enum KeyCode { None, A, D, W, S, Space, Return, Escape, LeftArrow, RightArrow, UpArrow, DownArrow }
+    public enum KeyCode { None, A, D, Escape }
 
     // Key presses last one frame; axes hold until changed.
     public static class Input
@@ -91,13 +89,10 @@ namespace UnityEngine
         public static int GetInt(string key) => GetInt(key, 0);
         public static int GetInt(string key, int defaultValue) => values.TryGetValue(key, out object v) && v is int i ? i : defaultValue;
         public static void SetInt(string key, int value) => values[key] = value;
-        public static float GetFloat(string key) => values.TryGetValue(key, out object v) && v is float f ? f : 0f;
-        public static void SetFloat(string key, float value) => values[key] = value;
         public static string GetString(string key) => values.TryGetValue(key, out object v) && v is string s ? s : "";
         public static void SetString(string key, string value) => values[key] = value;
         public static bool HasKey(string key) => values.ContainsKey(key);
         public static void DeleteKey(string key) => values.Remove(key);
-        public static void DeleteAll() => values.Clear();
 
         public static IEnumerable<string> Keys() => values.Keys;
 
@@ -110,7 +105,7 @@ namespace UnityEngine
             var lines = new List<string>();
             foreach (var kv in values)
             {
-                string type = kv.Value is int ? "int" : kv.Value is float ? "float" : "string";
+                string type = kv.Value is int ? "int" : "string";
                 lines.Add(type + "\t" + kv.Key + "\t" + Convert.ToString(kv.Value, CultureInfo.InvariantCulture));
             }
             File.WriteAllLines(filePath, lines);
@@ -126,7 +121,6 @@ namespace UnityEngine
                 string[] parts = line.Split('\t');
                 if (parts.Length != 3) continue;
                 if (parts[0] == "int") values[parts[1]] = int.Parse(parts[2], CultureInfo.InvariantCulture);
-                else if (parts[0] == "float") values[parts[1]] = float.Parse(parts[2], CultureInfo.InvariantCulture);
                 else values[parts[1]] = parts[2];
             }
         }
