@@ -235,6 +235,7 @@ namespace UnityEngine
                     ActivationChanged(go, true);
                 }
                 MarkDestroyed(go);
+                behaviours.RemoveAll(b => b.isDestroyed);
                 go.transform.AttachRaw(null);
             }
             else if (obj is Component c)
@@ -260,7 +261,6 @@ namespace UnityEngine
             }
             foreach (Transform child in go.transform.children.ToArray()) MarkDestroyed(child.gameObject);
             objects.Remove(go);
-            behaviours.RemoveAll(b => b.isDestroyed);
         }
 
         internal static void RequestScene(string name) => pendingScene = name;
