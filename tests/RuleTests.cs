@@ -106,7 +106,9 @@ public class RuleTests
         PlayerPrefs.SetInt("RaceCount", 14);
         PlayerPrefs.SetInt("Gift Count", 2);
         Assert.Contains("rateUsText:", p.Do("load City", "click startButton", "seconds 15", "show"));
-        Assert.DoesNotContain("rateUsText:", p.Do("click rateUsButton", "show"));
+        string rated = p.Do("click rateUsButton", "show");
+        Assert.Contains("Application.OpenURL: market://details?id=YOUR_PACKAGE_NAME", rated);
+        Assert.DoesNotContain("rateUsText:", rated);
         Assert.Equal(1, Play.Pref("Rate"));
     }
 
