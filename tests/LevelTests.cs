@@ -249,4 +249,26 @@ public class LevelTests
         Assert.Contains(Engine.SceneObjects(), go => go.name == p.session.data.cars[car].carName + "(Clone)");
         Assert.True(RoadZ(p) > 150f);
     }
+
+    // A car that owns the magnet, on a level whose settings lack the hiding power-up (so no power-ups are made).
+    [Theory]
+    [InlineData("City", 0)]
+    [InlineData("Bridge", 0)]
+    [InlineData("Farmland", 0)]
+    [InlineData("Port", 4)]
+    [InlineData("AuBeach", 4)]
+    [InlineData("RusWinter", 6)]
+    [InlineData("SurfSpot", 7)]
+    [InlineData("Formula1", 8)]
+    [InlineData("SkyRocks", 8)]
+    public void TheMagnetDrivesALevelWithoutPowerUps(string level, int car)
+    {
+        var p = Returning(car);
+        PlayerPrefs.SetInt("Car Unlock" + p.session.data.cars[car].carName, 1);
+        PlayerPrefs.SetInt("Has Magnet", 1);
+        p.session.data.cars[car].hasHiding = false;
+        string s = p.Do("load " + level, "click startButton", "seconds 3", "show");
+        Assert.DoesNotContain("Exception", s);
+        Assert.True(RoadZ(p) > 50f);
+    }
 }

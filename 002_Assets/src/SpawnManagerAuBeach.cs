@@ -689,6 +689,11 @@ public class SpawnManagerAuBeach : MonoBehaviour
             }
         }
 
+        if (powerUps == null)
+        {
+            return;
+        }
+
         for (int i = 0; i < powerUps.Length; i++)
         {
             if (powerUps[i].activeInHierarchy && Vector3.Distance(currentCar.transform.position, powerUps[i].transform.position) < 60)

@@ -652,6 +652,11 @@ public class SpawnManagerSkyRocks : MonoBehaviour
             }
         }
 
+        if (powerUps == null)
+        {
+            return;
+        }
+
         for (int i = 0; i < powerUps.Length; i++)
         {
             if (powerUps[i].activeInHierarchy)

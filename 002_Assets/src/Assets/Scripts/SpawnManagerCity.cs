@@ -663,6 +663,11 @@ public class SpawnManagerCity : MonoBehaviour
             }
         }
 
+        if (powerUps == null)
+        {
+            return;
+        }
+
         for (int j = 0; j < powerUps.Length; j++)
         {
             if (powerUps[j].activeInHierarchy && Vector3.Distance(currentCar.transform.position, powerUps[j].transform.position) < 60)

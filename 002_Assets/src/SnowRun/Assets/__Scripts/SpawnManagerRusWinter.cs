@@ -647,6 +647,10 @@ public class SpawnManagerRusWinter : MonoBehaviour
                 coins[index].transform.position = Vector3.Lerp(coins[index].transform.position, new Vector3(currentCar.transform.position.x, currentCar.transform.position.y, currentCar.transform.position.z), ratio);
             }
         }
+        if (powerUps == null)
+        {
+            return;
+        }
         for (int index = 0; index < powerUps.Length; index++)
         {
             if (powerUps[index].activeInHierarchy && Vector3.Distance(currentCar.transform.position, powerUps[index].transform.position) < 60f)
