@@ -271,4 +271,15 @@ public class LevelTests
         Assert.DoesNotContain("Exception", s);
         Assert.True(RoadZ(p) > 50f);
     }
+
+    [Theory]
+    [InlineData("SurfSpot", 7)]
+    [InlineData("RusWinter", 6)]
+    public void ALevelBuildsItsRoadsFromEachRoadPrefabOfItsCar(string level, int car)
+    {
+        var p = Returning(car);
+        p.Do("load " + level, "frames 2");
+        foreach (GameObject road in p.session.data.cars[car].roads)
+            Assert.Contains(Engine.SceneObjects(), go => go.name == road.name + "(Clone)");
+    }
 }

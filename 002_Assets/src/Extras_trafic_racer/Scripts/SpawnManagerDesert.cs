@@ -200,7 +200,7 @@ public class SpawnManagerDesert : MonoBehaviour
                 currentRoadPrefab = 0;
             }
 
-            GameObject road = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + i * 230, 0), Quaternion.identity);
+            GameObject road = Instantiate(roadPrefabs[currentRoadPrefab], new Vector3(0, begin + i * 230, 0), Quaternion.identity);
             roads[i] = new Roads(road);
             roads[i].road.transform.SetParent(roadPos);
             roads[i].road.SetActive(false);

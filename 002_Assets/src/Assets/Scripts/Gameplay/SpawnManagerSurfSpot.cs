@@ -246,7 +246,7 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                 roadPrefabsIndex = 0;
             }
 
-            GameObject roadPrefab = Instantiate(roadPrefabs[roadIndex], new Vector3(0f, begin + (i * 230f), 0f), Quaternion.identity);
+            GameObject roadPrefab = Instantiate(roadPrefabs[roadPrefabsIndex], new Vector3(0f, begin + (i * 230f), 0f), Quaternion.identity);
             roads[i] = new Roads(roadPrefab);
 
             roads[i].road.transform.SetParent(roadPos);

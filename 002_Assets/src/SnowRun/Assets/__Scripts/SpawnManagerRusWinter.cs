@@ -224,7 +224,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
             {
                 ii = 0;
             }
-            GameObject road = Instantiate(roadPrefabs[i], new Vector3(0f, begin + index * 230f, 0f), Quaternion.identity);
+            GameObject road = Instantiate(roadPrefabs[ii], new Vector3(0f, begin + index * 230f, 0f), Quaternion.identity);
             roads[index] = new Roads(road);
             roads[index].road.transform.SetParent(roadPos);
             roads[index].road.SetActive(false);
