@@ -14,6 +14,8 @@ public class GarageTests
         Assert.Contains("currentCarText: 2", s);
         Assert.Contains("carNameText: Drifter", s);
         Assert.Contains("rarityText: Common", s);
+        p.Do("seconds 1");
+        Assert.Equal(-1100f, ((RectTransform)GameObject.Find("panel").transform).anchoredPosition.x);
         s = p.Do("click epicButton", "show");
         Assert.Contains("currentCarText: 7", s);
         Assert.Contains("carNameText: Frost", s);

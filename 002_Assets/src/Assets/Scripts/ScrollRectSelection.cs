@@ -321,6 +321,7 @@ public class ScrollRectSelection : MonoBehaviour {
 		}
 		if (Mathf.Abs(position - newX) < 50) {
 			ButtonChecker();
+			isDragging = newX == position;//keep lerping until the panel snaps
 		}
 		Vector2 newPosition = new Vector2(newX, panel.anchoredPosition.y);
 		panel.anchoredPosition = newPosition;
