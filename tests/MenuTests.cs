@@ -82,8 +82,11 @@ public class MenuTests
         Assert.Contains("settingsTitle: Ajustes", p.Show());
         Assert.Equal("LatinFont", Find<Text>("settingsTitle").font.name);
         Assert.Equal(SystemLanguage.Spanish, Locale.PlayerLanguage);
+        GameObject title = GameObject.Find("settingsTitle");
+        title.SetActive(false);
+        title.SetActive(true);
         p.Do("click English");
-        Assert.Equal("DefaultFont", Find<Text>("settingsTitle").font.name);
+        Assert.Equal("DefaultFont", title.GetComponent<Text>().font.name);
     }
 
     [Fact]

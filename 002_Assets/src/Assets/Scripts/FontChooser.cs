@@ -20,6 +20,16 @@ public class FontChooser : MonoBehaviour
         SelectFont();
     }
 
+    // Start subscribes once; a re-enabled text subscribes again and catches up with the language
+    private void OnEnable()
+    {
+        if (text != null && ChooseLanguage.instance != null)
+        {
+            ChooseLanguage.instance.OnApply += SelectFont;
+            SelectFont();
+        }
+    }
+
     public void SelectFont()
     {
         if (Locale.PlayerLanguage == SystemLanguage.Spanish ||
