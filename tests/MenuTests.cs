@@ -49,14 +49,15 @@ public class MenuTests
     }
 
     [Fact]
-    public void OfflineTheLeaderboardButtonShowsTheErrorPanel()
+    public void BackFromTheQuitPanelKeepsThePrivacyPanelAndOfflineHidesTheLeaderboardButton()
     {
-        var p = new Play();
-        p.Do("frames 2", "key Escape", "key Escape", "click gpsButton");
-        string shown = p.Show();
-        Assert.Contains("errorText:", shown);
-        Assert.DoesNotContain("startGame", shown);
-        Assert.Contains("startGame", p.Do("click okButton", "show"));
+        var p = new Play(firstLaunch: true);
+        string s = p.Do("frames 2", "key Escape", "key Escape", "show");
+        Assert.Contains("privacyText:", s);
+        Assert.DoesNotContain("startGame", s);
+        s = p.Do("click privacyAcceptButton", "key Escape", "click noButton", "show");
+        Assert.Contains("startGame", s);
+        Assert.DoesNotContain("gpsButton", s);
     }
 
     [Fact]

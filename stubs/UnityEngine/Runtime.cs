@@ -175,7 +175,7 @@ namespace UnityEngine
     }
 
     // A real HTTP GET (HttpClient, so the usual proxy variables apply); offline it ends with error set.
-    public class WWW
+    public class WWW : IDisposable
     {
         static readonly HttpClient client = new HttpClient(new HttpClientHandler { Proxy = new EnvironmentProxy() }) { Timeout = TimeSpan.FromSeconds(10) };
 
@@ -215,6 +215,11 @@ namespace UnityEngine
                 if (!response.IsSuccessStatusCode) throw new HttpRequestException((int)response.StatusCode + " " + response.ReasonPhrase);
                 return await response.Content.ReadAsStringAsync().ConfigureAwait(false);
             }
+        }
+
+        // Unity frees the native request here; the stand-in's response is released when the request ends.
+        public void Dispose()
+        {
         }
 
         // A coroutine that yields this resumes once the request has ended.

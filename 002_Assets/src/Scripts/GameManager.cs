@@ -783,6 +783,7 @@ public class GameManager : MonoBehaviour
         {
             action(true);
         }
+        www.Dispose();
     }
 
     public void WallTapStage(bool isWallTapStage)

@@ -195,6 +195,7 @@ public class ScrollRectSelection : MonoBehaviour {
 			internetConnected = true;
 			ButtonChecker();
 		}
+		www.Dispose();
 	}
 
 	IEnumerator StartShaking () {

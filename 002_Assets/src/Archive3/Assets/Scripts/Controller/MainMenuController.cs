@@ -224,6 +224,8 @@ public class MainMenuController : MonoBehaviour
 
             ShowPSButton();
         }
+
+        www.Dispose();
     }
 
     private void ShowPSButton()
@@ -328,12 +330,16 @@ public class MainMenuController : MonoBehaviour
     public void ReturnToMainMenu()
     {
         quitPanel.SetActive(false);
+        errorPanel.SetActive(false);
+
+        if (PlayerPrefs.GetInt("PrivacyPolicy") != 1)
+            return;
 
         carsButton.gameObject.SetActive(true);
         startGame.gameObject.SetActive(true);
         carsRoulette.gameObject.SetActive(true);
         facebookButton.gameObject.SetActive(true);
-        gpsButton.gameObject.SetActive(true);
+        gpsButton.gameObject.SetActive(internetConnected);
     }
 
     void SelectQuest(int index)
@@ -580,6 +586,7 @@ public class MainMenuController : MonoBehaviour
             {
                 Social.localUser.Authenticate((bool success) =>
                 {
+                    Social.ShowLeaderboardUI();
                 });
             }
             else
