@@ -127,6 +127,7 @@ public class SpawnManagerRally : MonoBehaviour
         InstatiateSecretCarObstacle();
 
         coins = new GameObject[8];
+        InstantiateCoin();
 
         if (levelSettings.hasShield && levelSettings.hasHiding)
         {
