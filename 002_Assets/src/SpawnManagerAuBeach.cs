@@ -713,7 +713,7 @@ public class SpawnManagerAuBeach : MonoBehaviour
                 FinishedWallTapWin();
             }
 
-            if (roadPos.position.z > begin + 170 && !isWallTapWin)
+            if (roadPos.position.z > begin + 170 && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

@@ -699,7 +699,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
                 FinishedWallTapWin();
             }
 
-            if (roadPos.position.z > begin + 170f && !isWallTapWin)
+            if (roadPos.position.z > begin + 170f && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

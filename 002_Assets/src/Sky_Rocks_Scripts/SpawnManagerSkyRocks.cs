@@ -679,7 +679,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
                 FinishedWallTapWin();
             }
 
-            if (roadPos.position.z > begin + 170f && !isWallTapWin)
+            if (roadPos.position.z > begin + 170f && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

@@ -223,7 +223,7 @@ public class SpawnManager : MonoBehaviour
                 isWallTapWin = true;
                 FinishedWallTapWin();
             }
-            if (roadPos.position.z > begin + 170 && !isWallTapWin)
+            if (roadPos.position.z > begin + 170 && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

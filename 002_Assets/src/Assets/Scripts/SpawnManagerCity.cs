@@ -687,7 +687,7 @@ public class SpawnManagerCity : MonoBehaviour
                 FinishedWallTapWin();
                 
             }
-            if (roadPos.position.z > begin + 170 && !isWallTapWin)
+            if (roadPos.position.z > begin + 170 && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
 
                 GameManager.instance.WallTapStageFinished(false);

@@ -718,7 +718,7 @@ public class SpawnManagerDesert : MonoBehaviour
 
             if (roadPos.position.z > begin + 170)
             {
-                if (!isWallTapWin)
+                if (!isWallTapWin && !GameManager.instance.IsWallTapFinished())
                 {
                     GameManager.instance.WallTapStageFinished(false);
                     FinishedWallTapLose();

@@ -710,7 +710,7 @@ public class SpawnManagerPort : MonoBehaviour
                 FinishedWallTapWin();
             }
 
-            if (roadPos.position.z > begin + 170 && !isWallTapWin)
+            if (roadPos.position.z > begin + 170 && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

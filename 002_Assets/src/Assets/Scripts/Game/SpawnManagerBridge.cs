@@ -683,7 +683,7 @@ public class SpawnManagerBridge : MonoBehaviour {
                 FinishedWallTapWin();
 			}
 
-			if (roadPos.position.z > begin + 170f && !isWallTapWin)
+			if (roadPos.position.z > begin + 170f && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
 			{
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

@@ -740,7 +740,7 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                 FinishedWallTapWin();
             }
 
-            if (roadPos.position.z > begin + 170f && !isWallTapWin)
+            if (roadPos.position.z > begin + 170f && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

@@ -676,7 +676,7 @@ public class SpawnManagerFarmland : MonoBehaviour
                 FinishedWallTapWin();
             }
 
-            if (roadPos.position.z > (begin + 170f) && !isWallTapWin)
+            if (roadPos.position.z > (begin + 170f) && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();

@@ -669,7 +669,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
                 FinishedWallTapWin();
             }
             
-            if (roadPos.position.z > begin + 170f && !isWallTapWin)
+            if (roadPos.position.z > begin + 170f && !isWallTapWin && !GameManager.instance.IsWallTapFinished())
             {
                 GameManager.instance.WallTapStageFinished(false);
                 FinishedWallTapLose();
