@@ -176,6 +176,8 @@ public class SpawnManagerAuBeach : MonoBehaviour
 
     void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -184,11 +186,12 @@ public class SpawnManagerAuBeach : MonoBehaviour
         GameManager.instance.OnHide += DisappearingObstacles;
         GameManager.instance.OnHide += RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
     }
 
     void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -197,7 +200,6 @@ public class SpawnManagerAuBeach : MonoBehaviour
         GameManager.instance.OnHide -= DisappearingObstacles;
         GameManager.instance.OnHide -= RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;        
-        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
     }
 
     private void InitRoads()

@@ -158,24 +158,26 @@ public class SpawnManagerSkyRocks : MonoBehaviour
 
     private void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+        GameManager.instance.OnCheckShield += CheckMagnet;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding) return;
 
         GameManager.instance.OnHide += DisappearingObstacles;
         GameManager.instance.OnHide += RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
-        GameManager.instance.OnCheckShield += CheckMagnet;
     }
 
     private void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+        GameManager.instance.OnCheckShield -= CheckMagnet;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding) return;
 
         GameManager.instance.OnHide -= DisappearingObstacles;
         GameManager.instance.OnHide -= RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
-        GameManager.instance.OnCheckShield -= CheckMagnet;
     }
 
     private void InitRoads()

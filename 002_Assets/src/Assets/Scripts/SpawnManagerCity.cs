@@ -173,6 +173,8 @@ public class SpawnManagerCity : MonoBehaviour
 
     void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+
         if (!(levelSettings.hasShield && levelSettings.hasHiding))
         {
             return;
@@ -180,11 +182,12 @@ public class SpawnManagerCity : MonoBehaviour
         GameManager.instance.OnHide += DisappearingObstacles;
         GameManager.instance.OnHide += RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
     }
 
     void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+
         if (!(levelSettings.hasShield && levelSettings.hasHiding))
         {
             return;
@@ -192,7 +195,6 @@ public class SpawnManagerCity : MonoBehaviour
         GameManager.instance.OnHide -= DisappearingObstacles;
         GameManager.instance.OnHide -= RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
     }
 
     void InitRoads()

@@ -150,6 +150,8 @@ public class SpawnManagerBridge : MonoBehaviour {
 
     private void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -159,12 +161,12 @@ public class SpawnManagerBridge : MonoBehaviour {
         GameManager.instance.OnHide += RespawnCoinsHiding;
 
         GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-
-        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
     }
 
     private void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -174,8 +176,6 @@ public class SpawnManagerBridge : MonoBehaviour {
         GameManager.instance.OnHide -= RespawnCoinsHiding;
 
         GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
-
-        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
     }
 
     private void CheckMagnet()

@@ -205,6 +205,9 @@ public class SpawnManagerSurfSpot : MonoBehaviour
 
     private void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+        GameManager.instance.OnCheckShield += CheckMagnet;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -213,12 +216,13 @@ public class SpawnManagerSurfSpot : MonoBehaviour
         GameManager.instance.OnHide += DisappearingObstacles;
         GameManager.instance.OnHide += RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
-        GameManager.instance.OnCheckShield += CheckMagnet;
     }
 
     private void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+        GameManager.instance.OnCheckShield -= CheckMagnet;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -227,8 +231,6 @@ public class SpawnManagerSurfSpot : MonoBehaviour
         GameManager.instance.OnHide -= DisappearingObstacles;
         GameManager.instance.OnHide -= RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
-        GameManager.instance.OnCheckShield -= CheckMagnet;
     }
 
     private void InitRoads()

@@ -164,6 +164,8 @@ public class SpawnManagerFarmland : MonoBehaviour
 
     private void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -171,11 +173,12 @@ public class SpawnManagerFarmland : MonoBehaviour
         GameManager.instance.OnHide += DisappearingObstacles;
         GameManager.instance.OnHide += RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
     }
 
     private void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+
         if (!levelSettings.hasShield || !levelSettings.hasHiding)
         {
             return;
@@ -183,7 +186,6 @@ public class SpawnManagerFarmland : MonoBehaviour
         GameManager.instance.OnHide -= DisappearingObstacles;
         GameManager.instance.OnHide -= RespawnCoinsHiding;
         GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
-        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
     }
 
     private void InitRoads()

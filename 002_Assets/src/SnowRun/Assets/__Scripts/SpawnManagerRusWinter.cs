@@ -189,25 +189,27 @@ public class SpawnManagerRusWinter : MonoBehaviour
 
     private void OnEnable()
     {
+        GameManager.instance.OnTutorialWallTap += TutorialWallTap;
+        GameManager.instance.OnCheckShield += CheckMagnet;
+
         if (levelSettings.hasShield == true && levelSettings.hasHiding == true)
         {
             GameManager.instance.OnHide += DisappearingObstacles;
             GameManager.instance.OnHide += RespawnCoinsHiding;
             GameManager.instance.OnRespawnPowerUps += RespawnPowerUp;
-            GameManager.instance.OnTutorialWallTap += TutorialWallTap;
-            GameManager.instance.OnCheckShield += CheckMagnet;
         }
     }
 
     private void OnDisable()
     {
+        GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
+        GameManager.instance.OnCheckShield -= CheckMagnet;
+
         if (levelSettings.hasShield == true && levelSettings.hasHiding == true)
         {
             GameManager.instance.OnHide -= DisappearingObstacles;
             GameManager.instance.OnHide -= RespawnCoinsHiding;
             GameManager.instance.OnRespawnPowerUps -= RespawnPowerUp;
-            GameManager.instance.OnTutorialWallTap -= TutorialWallTap;
-            GameManager.instance.OnCheckShield -= CheckMagnet;
         }
     }
 
