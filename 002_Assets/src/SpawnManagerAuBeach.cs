@@ -849,7 +849,7 @@ public class SpawnManagerAuBeach : MonoBehaviour
                 }
             }
         }
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
         return randomIndex;
     }
 

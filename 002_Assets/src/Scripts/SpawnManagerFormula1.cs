@@ -839,7 +839,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
             }
         }
 
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
 
         return randomIndex;
     }

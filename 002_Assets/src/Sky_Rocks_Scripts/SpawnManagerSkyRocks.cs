@@ -809,7 +809,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
             }
         }
 
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
 
         return randomRoad;
     }

@@ -823,7 +823,7 @@ public class SpawnManagerCity : MonoBehaviour
             }
         }
 
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
         return random;
     }
 

@@ -856,7 +856,7 @@ public class SpawnManagerDesert : MonoBehaviour
             }
         }
 
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
         return indexRandom;
     }
 

@@ -843,7 +843,7 @@ public class SpawnManagerPort : MonoBehaviour
             }
         }
 
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
 
         return res;
     }

@@ -816,7 +816,7 @@ public class SpawnManagerBridge : MonoBehaviour {
             }
         }
 
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
 
         return randomRoadIndex;
     }

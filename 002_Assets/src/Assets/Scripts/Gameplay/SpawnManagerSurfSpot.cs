@@ -875,7 +875,7 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                 }
             }
         }
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
 
         return roadIndex;
     }

@@ -799,7 +799,7 @@ public class SpawnManagerFarmland : MonoBehaviour
                 }
             }
         }
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
 
         return indexRand;
     }

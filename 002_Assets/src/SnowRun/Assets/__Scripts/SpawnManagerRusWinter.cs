@@ -796,7 +796,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
                 }
             }
         }
-        isFirstWallTap = true;
+        isFirstWallTap = GameManager.instance.IsGameStarted();
         return randomRoad;
     }
     private void RespawnObstaclesCollect()
