@@ -665,11 +665,13 @@ public class GameManager : MonoBehaviour
         else if (result == ShowResult.Skipped)
         {
             Debug.LogWarning("Video was skipped - Do NOT reward the player");
+            SoundManager.instance.ResumeCarSound();
 
         }
         else if (result == ShowResult.Failed)
         {
             Debug.LogError("Video failed to show");
+            SoundManager.instance.ResumeCarSound();
         }
     }
 
@@ -963,7 +965,7 @@ public class GameManager : MonoBehaviour
 
         if (startWallTapTimer)
         {
-            wallTapMask.gameObject.SetActive(false);
+            wallTapMask.gameObject.SetActive(true);
         }
 
         Time.timeScale = 1;
@@ -1009,7 +1011,7 @@ public class GameManager : MonoBehaviour
 
         while (ratio <= 1f)
         {
-            score = (int)Mathf.Lerp(score, scoreTo, ratio);
+            score = Mathf.RoundToInt(Mathf.Lerp(score, scoreTo, ratio));
             scoreText.text = score.ToString();
             ratio += Time.deltaTime;
 
