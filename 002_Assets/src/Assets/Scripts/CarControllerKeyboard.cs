@@ -29,6 +29,7 @@ public class CarControllerKeyboard : MonoBehaviour
     [SerializeField] private float maxSpeed;
     private float turnSpeed;
     private float rotateSpeed;
+    private float startSpeed;
     private float acceleration;
     private float gear;
     private bool isShifting;
@@ -87,6 +88,7 @@ public class CarControllerKeyboard : MonoBehaviour
             carSpeed = .5f;
             maxSpeed = 1.5f;
         }
+        startSpeed = carSpeed;
         turnSpeed = (carSpeed) / 3;
         rotateSpeed = turnSpeed / 10;
         wAngleCorrection = 0;
@@ -232,7 +234,7 @@ public class CarControllerKeyboard : MonoBehaviour
 
             if (carSpeed < maxSpeed)
             {
-                if ((maxSpeed - carSpeed) < (maxSpeed - 0.5f) * ((6 - gear) / 5))
+                if ((maxSpeed - carSpeed) < (maxSpeed - startSpeed) * ((6 - gear) / 5))
                 {
                     acceleration = (acceleration + (maxSpeed - carSpeed) * 0.001f) / 2;
                     isShifting = true;
@@ -241,7 +243,7 @@ public class CarControllerKeyboard : MonoBehaviour
                     SoundManager.instance.PlayExhaustSound();
                     DeactivateExhaustFlames();
                     ActivateExhaustFlames();
-                    SoundManager.instance.SetAccelerationPitch(maxSpeed, .5f, acceleration, .01f);
+                    SoundManager.instance.SetAccelerationPitch(maxSpeed, startSpeed, acceleration, .01f);
                     if (gear == 6)
                     {
                         SoundManager.instance.AccelerationLoop();
@@ -574,7 +576,7 @@ public class CarControllerKeyboard : MonoBehaviour
             while(Vector3.Distance(sidewayPlatform.position, new Vector3(2.5f, sidewayPlatform.position.y, 0)) > .05f)
             {
                 carRotation.y -= rotateSpeed;
-                carRotation.y = Mathf.Clamp(carRotation.y, 0.1f, 0.2f);
+                carRotation.y = Mathf.Clamp(carRotation.y, -0.2f, -0.1f);
                 transform.localRotation = carRotation;
                 ratio += Time.deltaTime / 4f;
                 ratioCamera += 1.5f * Time.deltaTime;

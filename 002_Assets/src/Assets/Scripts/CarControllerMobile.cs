@@ -162,7 +162,7 @@ public class CarControllerMobile : MonoBehaviour {
 	        MoveRight();
 	    }
 	    if (carSpeed < maxSpeed) {
-	        if (maxSpeed - carSpeed < (maxSpeed - 0.5f) * ((6 - gear) / 6)) {
+	        if (maxSpeed - carSpeed < (maxSpeed - startSpeed) * ((6 - gear) / 6)) {
 	            acceleration = (acceleration + (maxSpeed - carSpeed) * 0.001f) / 2;
 	            isShifting = true;
 	            gear++;
@@ -170,7 +170,7 @@ public class CarControllerMobile : MonoBehaviour {
 			    SoundManager.instance.PlayExhaustSound();
 			    DeactivateExhaustFlames();
 			    ActivateExhaustFlames();
-			    SoundManager.instance.SetAccelerationPitch(maxSpeed, 0.5f, acceleration, 0.01f);
+			    SoundManager.instance.SetAccelerationPitch(maxSpeed, startSpeed, acceleration, 0.01f);
 	            if (gear == 6) {
 				    SoundManager.instance.AccelerationLoop();
 	            }
@@ -540,7 +540,7 @@ public class CarControllerMobile : MonoBehaviour {
             float ratioCar = 0f;
             while (Vector3.Distance(sidewayPlatform.position, new Vector3(2.5f, sidewayPlatform.position.y, 0f)) > 0.05f) {
                 carRotation.y -= rotateSpeed;
-                carRotation.y = Mathf.Clamp(carRotation.y, 0.1f, 0.2f);
+                carRotation.y = Mathf.Clamp(carRotation.y, -0.2f, -0.1f);
                 transform.localRotation = carRotation;
                 ratio += Time.deltaTime / 4;
                 ratioCamera += 1.5f * Time.deltaTime;
