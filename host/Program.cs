@@ -11,8 +11,8 @@ public static class Program
         bool touch = false;
         for (int i = 0; i < args.Length; i++)
         {
-            if (args[i] == "--seed") seed = int.Parse(args[++i], CultureInfo.InvariantCulture);
-            else if (args[i] == "--prefs") prefs = args[++i];
+            if (args[i] == "--seed" && i + 1 < args.Length) seed = int.Parse(args[++i], CultureInfo.InvariantCulture);
+            else if (args[i] == "--prefs" && i + 1 < args.Length) prefs = args[++i];
             else if (args[i] == "--touch") touch = true;
             else
             {
