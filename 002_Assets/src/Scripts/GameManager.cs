@@ -579,7 +579,7 @@ public class GameManager : MonoBehaviour
             zombieDeathFx = new Transform[8];
             for (int i = 0; i < zombieDeathFx.Length; i++)
             {
-                zombieDeathFx[i] = Instantiate(zombieDeathPrefab, new Vector3(0, -100, 0), zombieDeathPrefab.rotation) as Transform;
+                zombieDeathFx[i] = Instantiate(zombieDeathPrefab, new Vector3(0, -100, 0), zombieDeathPrefab.rotation);
                 zombieDeathFx[i].SetParent(road);
                 zombieDeathFx[i].rotation = zombieDeathPrefab.rotation;
             }

@@ -6,28 +6,28 @@ public class SpawnManagerSkyRocks : MonoBehaviour
 {
     [SerializeField] private LevelSettings[] soLevelSettings;
     private LevelSettings levelSettings;
-    private UnityEngine.GameObject[] roadPrefabs;
+    private GameObject[] roadPrefabs;
     private Roads[] roads;
     private List<int> roadIndexes;
-    private UnityEngine.GameObject[] obstaclePrefabs;
-    private UnityEngine.GameObject[] obstacles;
-    private List<UnityEngine.GameObject> levelObstacles;
-    private UnityEngine.GameObject[] obstaclesCollect;
-    private UnityEngine.GameObject[] obstaclesAvoid;
-    private UnityEngine.GameObject pillarLeftPrefab;
-    private UnityEngine.GameObject pillarRightPrefab;
-    private UnityEngine.GameObject[] pillars;
-    private UnityEngine.GameObject turn360Prefab;
-    private UnityEngine.GameObject turn360;
+    private GameObject[] obstaclePrefabs;
+    private GameObject[] obstacles;
+    private List<GameObject> levelObstacles;
+    private GameObject[] obstaclesCollect;
+    private GameObject[] obstaclesAvoid;
+    private GameObject pillarLeftPrefab;
+    private GameObject pillarRightPrefab;
+    private GameObject[] pillars;
+    private GameObject turn360Prefab;
+    private GameObject turn360;
     [SerializeField] private GameObject coinPrefab;
-    private UnityEngine.GameObject[] coins;
+    private GameObject[] coins;
     [SerializeField] private GameObject secretCarObstaclePrefab;
-    private UnityEngine.GameObject secretCarObstacle;
-    private UnityEngine.GameObject shieldPrefab;
-    private UnityEngine.GameObject hidingPrefab;
-    private UnityEngine.GameObject[] powerUps;
+    private GameObject secretCarObstacle;
+    private GameObject shieldPrefab;
+    private GameObject hidingPrefab;
+    private GameObject[] powerUps;
 
-    private UnityEngine.Vector3 carSpawnPosition = new UnityEngine.Vector3(0f, 0.53f, 0f);
+    private Vector3 carSpawnPosition = new Vector3(0f, 0.53f, 0f);
 
     private int currentRoad;
     private int nextRoad;
@@ -56,7 +56,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
     private bool hasMagnet;
     private float ratio;
 
-    private UnityEngine.GameObject currentCar;
+    private GameObject currentCar;
 
     private bool isWallTapWin;
     private bool is360;
@@ -128,12 +128,12 @@ public class SpawnManagerSkyRocks : MonoBehaviour
         {
             pillarLeftPrefab = levelSettings.pillarLeft;
             pillarRightPrefab = levelSettings.pillarRight;
-            pillars = new UnityEngine.GameObject[2];
+            pillars = new GameObject[2];
             InstantiatePillar(new Vector3(6f, 0, 100f), roadPos.transform);
         }
         InstantiateTurn360();
         InstatiateSecretCarObstacle();
-        coins = new UnityEngine.GameObject[9];
+        coins = new GameObject[9];
         InstantiateCoin();
 
         if (levelSettings.hasShield && levelSettings.hasHiding)
@@ -245,15 +245,15 @@ public class SpawnManagerSkyRocks : MonoBehaviour
             if (GameManager.instance.GetRaceCount() <= 5)
             {
                 obstacleDistance = 20;
-                obstacles = new UnityEngine.GameObject[10];
+                obstacles = new GameObject[10];
             }
             else
             {
                 obstacleDistance = 25;
-                obstacles = new UnityEngine.GameObject[8];
+                obstacles = new GameObject[8];
             }            
 
-            levelObstacles = new List<UnityEngine.GameObject>();
+            levelObstacles = new List<GameObject>();
 
             int index = 0;
 
@@ -271,9 +271,9 @@ public class SpawnManagerSkyRocks : MonoBehaviour
         else
         {
             obstacleDistance = 20;
-            obstaclesCollect = new UnityEngine.GameObject[6];
-            obstaclesAvoid = new UnityEngine.GameObject[4];
-            obstacles = new UnityEngine.GameObject[10];
+            obstaclesCollect = new GameObject[6];
+            obstaclesAvoid = new GameObject[4];
+            obstacles = new GameObject[10];
 
             int collectIndex = 0;
             int count = 0;
@@ -461,7 +461,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
     {
         if (isAvoidanceLevel)
         {
-            powerUps = new UnityEngine.GameObject[2];
+            powerUps = new GameObject[2];
 
             if (levelSettings.hasShield)
             {
@@ -495,7 +495,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
         }
         else
         {
-            powerUps = new UnityEngine.GameObject[1];
+            powerUps = new GameObject[1];
 
             if (levelSettings.hasShield)
             {

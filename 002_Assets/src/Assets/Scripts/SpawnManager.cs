@@ -29,7 +29,7 @@ public class SpawnManager : MonoBehaviour
 
     private const float commonObstaclesBound = 9f;
 
-    private Vector3 carSpawnPosition = new Vector3((float)0, 0.3f, (float)0);
+    private Vector3 carSpawnPosition = new Vector3(0, 0.3f, 0);
 
     private int currentRoad, nextRoad;
     private float begin;
@@ -91,7 +91,7 @@ public class SpawnManager : MonoBehaviour
                 roadPrefabCounter = 0;
 
             roads[i] = Instantiate(roadPrefabs[roadPrefabCounter],
-                new Vector3((float)0, begin + i * 186, (float)0), Quaternion.identity);
+                new Vector3(0, begin + i * 186, 0), Quaternion.identity);
             roads[i].transform.SetParent(roadPos);
             roads[i].SetActive(false);
 
@@ -100,10 +100,10 @@ public class SpawnManager : MonoBehaviour
             roadPrefabCounter++;
         }
         
-        roads[0].transform.localPosition = new Vector3((float)0, begin, (float)0);
+        roads[0].transform.localPosition = new Vector3(0, begin, 0);
         roads[0].SetActive(true);
         
-        roads[roadPrefabs.Length].transform.localPosition = new Vector3((float)0, begin + 186, (float)0);
+        roads[roadPrefabs.Length].transform.localPosition = new Vector3(0, begin + 186, 0);
         roads[roadPrefabs.Length].SetActive(true);
 
         currentRoad = 0;
@@ -138,7 +138,7 @@ public class SpawnManager : MonoBehaviour
         {
             for (int j = i * obstacles.Length; j < obstacles.Length + i * obstacles.Length; j++)
             {
-                levelObstacles.Insert(j, Instantiate(obstaclePrefabs[i], new Vector3((float)0, 20, (float)0),
+                levelObstacles.Insert(j, Instantiate(obstaclePrefabs[i], new Vector3(0, 20, 0),
                     Quaternion.identity));
                 levelObstacles[j].transform.SetParent(roadPos);
                 levelObstacles[j].SetActive(false);
@@ -158,9 +158,9 @@ public class SpawnManager : MonoBehaviour
         for (int i = 0; i < pillars.Length; i++)
         {
             if(!pillars[0])
-                pillars[0] = Instantiate(pillarRightPrefab, position, Quaternion.Euler((float)0, 90, (float)0));
+                pillars[0] = Instantiate(pillarRightPrefab, position, Quaternion.Euler(0, 90, 0));
             if(!pillars[1])
-                pillars[1] = Instantiate(pillarLeftPrefab, position, Quaternion.Euler((float)0, 90, (float)0));
+                pillars[1] = Instantiate(pillarLeftPrefab, position, Quaternion.Euler(0, 90, 0));
             pillars[i].transform.SetParent(road);
             pillars[i].transform.localPosition = position;
         }
@@ -183,7 +183,7 @@ public class SpawnManager : MonoBehaviour
             obstacles[i] = levelObstacles[i + obstaclePrefabIndex];
 
             obstacles[i].transform.localPosition = new Vector3(Random.Range(-commonObstaclesBound, commonObstaclesBound),
-                i * obstacleDistance + beginObstacle, (float)0);
+                i * obstacleDistance + beginObstacle, 0);
         }
     }
     #endregion
@@ -253,9 +253,9 @@ public class SpawnManager : MonoBehaviour
             roadIndexes.Add(currentRoad);
 
             if (roads[nextRoad].CompareTag("Wall Tap Left") || roads[nextRoad].CompareTag("Wall Tap Right"))
-                roads[nextRoad].transform.localPosition = new Vector3((float)0, begin + 95.2f, (float)0);
+                roads[nextRoad].transform.localPosition = new Vector3(0, begin + 95.2f, 0);
             else
-                roads[nextRoad].transform.localPosition = new Vector3((float)0, begin + 186, (float)0);
+                roads[nextRoad].transform.localPosition = new Vector3(0, begin + 186, 0);
             
             roads[nextRoad].SetActive(true);
         }
@@ -307,7 +307,7 @@ public class SpawnManager : MonoBehaviour
             // 360 level conditions
             else if (is360)
             {
-                CalculateObstaclePosition(1,1, 9, 8);
+                CalculateObstaclePosition(1,1, commonObstaclesBound, 8);
 
                 limitObstaclesCount++;
                 if (limitObstaclesCount >= 3)
@@ -360,15 +360,15 @@ public class SpawnManager : MonoBehaviour
         {
             if (Random.value < 0.5f)
                 obstacles[currentObstacle].transform.localPosition = new Vector3(Random.Range(-leftBound * leftPosition, -rightBound * rightPosition),
-                    beginObstacle + obstacles.Length * obstacleDistance, (float) 0);
+                    beginObstacle + obstacles.Length * obstacleDistance, 0);
             else
                 obstacles[currentObstacle].transform.localPosition = new Vector3(Random.Range(rightBound * leftPosition, leftBound * rightPosition),
-                    beginObstacle + obstacles.Length * obstacleDistance, (float) 0);
+                    beginObstacle + obstacles.Length * obstacleDistance, 0);
         }
         else
         {
             obstacles[currentObstacle].transform.localPosition = new Vector3(Random.Range(-leftBound * leftPosition, rightBound * rightPosition),
-                beginObstacle + obstacles.Length * obstacleDistance, (float) 0);
+                beginObstacle + obstacles.Length * obstacleDistance, 0);
         }
 
         if (GameManager.instance.IsGameStarted())

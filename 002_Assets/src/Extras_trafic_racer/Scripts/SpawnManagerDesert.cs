@@ -43,8 +43,8 @@ public class SpawnManagerDesert : MonoBehaviour
     [SerializeField]
     private int coinChance;         
     
-    [HeaderAttribute("Elements Spawn Settings")]
-    [HeaderAttribute("Wall Tap")]
+    [Header("Elements Spawn Settings")]
+    [Header("Wall Tap")]
     [SerializeField]
     private int wallTapRandomDelay;         
     [SerializeField]
@@ -81,13 +81,13 @@ public class SpawnManagerDesert : MonoBehaviour
 
     private bool isAvoidanceLevel;
 
-    [HeaderAttribute("360")]
+    [Header("360")]
     [SerializeField]
     private int turn360Delay;
     [SerializeField]
     private int currentTurn360Delay;
 
-    [HeaderAttribute("Ball")]
+    [Header("Ball")]
     [SerializeField]
     private int ballDelay;
     [SerializeField]
@@ -539,7 +539,7 @@ public class SpawnManagerDesert : MonoBehaviour
             firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
         }
 
-        Debug.Log("" + firstPowerUp + " " + firstPowerUpPosition + " " + secondPowerUpPosition);
+        Debug.Log(firstPowerUp + " " + firstPowerUpPosition + " " + secondPowerUpPosition);
     }
 
     private IEnumerator Shaking(Transform go, float minPosition, float maxPosition)

@@ -75,7 +75,7 @@ public class NewCarMenuController : MonoBehaviour {
     {
         for (int i = 0; i < carsSO.Length; i++)
         {
-            cars[i] = Instantiate(carsSO[i].carPrefab, new Vector3(0, 0, 0), Quaternion.identity) as GameObject;
+            cars[i] = Instantiate(carsSO[i].carPrefab, new Vector3(0, 0, 0), Quaternion.identity);
 
             cars[i].GetComponent<CarControllerKeyboard>().enabled = false;
             cars[i].GetComponent<CarControllerMobile>().enabled = false;
