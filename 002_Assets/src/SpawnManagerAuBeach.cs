@@ -1051,7 +1051,7 @@ public class SpawnManagerAuBeach : MonoBehaviour
         }
     }
 
-    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 14, float rightBound = 14)
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {

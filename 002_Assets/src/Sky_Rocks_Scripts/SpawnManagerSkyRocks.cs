@@ -1010,7 +1010,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
         }
     }
 
-    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 13f, float rightBound = 13f)
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {

@@ -1062,7 +1062,7 @@ public class SpawnManagerDesert : MonoBehaviour
         }
     }
 
-    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 11.5f, float rightBound = 11.5f)
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {

@@ -836,7 +836,7 @@ public class SpawnManagerBridge : MonoBehaviour {
                 }
                 else
                 {
-                    CalculateObstaclePosition(1, 1, 13, 13);
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
                 }
             }
             else if (roads[nextRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z > startWallTapObstaclesOffset)
@@ -847,7 +847,7 @@ public class SpawnManagerBridge : MonoBehaviour {
                 }
                 else
                 {
-                    CalculateObstaclePosition(1, 1, 13, 13);
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
                 }
             }
             else if (roads[currentRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z < finishWallTapObstacleOffset)
@@ -858,7 +858,7 @@ public class SpawnManagerBridge : MonoBehaviour {
                 }
                 else
                 {
-                    CalculateObstaclePosition(1, 1, 13, 13);
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
                 }
             }
             else if (roads[currentRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z < finishWallTapObstacleOffset)
@@ -869,12 +869,12 @@ public class SpawnManagerBridge : MonoBehaviour {
                 }
                 else
                 {
-                    CalculateObstaclePosition(1, 1, 13, 13);
+                    CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
                 }
             }
             else if (is360)
             {
-                CalculateObstaclePosition(1, 1, 13, 13);
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
 
                 limitObstaclesCount++;
 
@@ -888,11 +888,11 @@ public class SpawnManagerBridge : MonoBehaviour {
             {
                 if (random == 0)
                 {
-                    CalculateObstaclePosition(0, 1, 13, 13);
+                    CalculateObstaclePosition(0, 1, commonObstaclesBound, commonObstaclesBound);
                 }
                 else
                 {
-                    CalculateObstaclePosition(1, 0, 13, 13);
+                    CalculateObstaclePosition(1, 0, commonObstaclesBound, commonObstaclesBound);
                 }
 
                 limitObstaclesCount++;
@@ -905,7 +905,7 @@ public class SpawnManagerBridge : MonoBehaviour {
             }
             else
             {
-                CalculateObstaclePosition(1, 1, 13, 13);
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
             }
             
             if (currentObstacle < obstacles.Length - 1)
@@ -949,23 +949,23 @@ public class SpawnManagerBridge : MonoBehaviour {
         {
             if (roads[nextRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z > startWallTapObstaclesOffset)
             {
-                CalculateObstaclePosition(1, 1, 13, -3);
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, -3);
             }
             else if (roads[nextRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z > startWallTapObstaclesOffset)
             {
-                CalculateObstaclePosition(1, 1, -3, 13);
+                CalculateObstaclePosition(1, 1, -3, commonObstaclesBound);
             }
             else if (roads[currentRoad].road.CompareTag("Wall Tap Left") && roadPos.position.z < finishWallTapObstacleOffset)
             {
-                CalculateObstaclePosition(1, 1, 13, -3);
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, -3);
             }
             else if (roads[currentRoad].road.CompareTag("Wall Tap Right") && roadPos.position.z < finishWallTapObstacleOffset)
             {
-                CalculateObstaclePosition(1, 1, -3, 13);
+                CalculateObstaclePosition(1, 1, -3, commonObstaclesBound);
             }
             else if (is360)
             {
-                CalculateObstaclePosition(1, 1, 13, 13);
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
 
                 limitObstaclesCount++;
 
@@ -979,11 +979,11 @@ public class SpawnManagerBridge : MonoBehaviour {
             {
                 if (random == 0)
                 {
-                    CalculateObstaclePosition(0, 1, 13, 13);
+                    CalculateObstaclePosition(0, 1, commonObstaclesBound, commonObstaclesBound);
                 }
                 else
                 {
-                    CalculateObstaclePosition(1, 0, 13, 13);
+                    CalculateObstaclePosition(1, 0, commonObstaclesBound, commonObstaclesBound);
                 }
 
                 limitObstaclesCount++;
@@ -996,7 +996,7 @@ public class SpawnManagerBridge : MonoBehaviour {
             }
             else
             {
-                CalculateObstaclePosition(1, 1, 13, 13);
+                CalculateObstaclePosition(1, 1, commonObstaclesBound, commonObstaclesBound);
             }
             
 
@@ -1024,7 +1024,7 @@ public class SpawnManagerBridge : MonoBehaviour {
         }
     }
 
-    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 13f, float rightBound = 13f)
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {

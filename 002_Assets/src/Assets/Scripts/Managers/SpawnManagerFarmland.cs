@@ -997,7 +997,7 @@ public class SpawnManagerFarmland : MonoBehaviour
         }
     }
     
-    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 14f, float rightBound = 14f)
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {

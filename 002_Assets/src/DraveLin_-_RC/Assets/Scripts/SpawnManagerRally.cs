@@ -851,7 +851,7 @@ public class SpawnManagerRally : MonoBehaviour
         }
     }
 
-    void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 14f, float rightBound = 14f)
+    void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {

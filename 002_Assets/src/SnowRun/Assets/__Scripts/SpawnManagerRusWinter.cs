@@ -995,7 +995,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
             beginObstacle += obstacleDistance;
         }
     }
-    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = 13f, float rightBound = 13f)
+    private void CalculateObstaclePosition(int leftPosition, int rightPosition, float leftBound = commonObstaclesBound, float rightBound = commonObstaclesBound)
     {
         if (is360)
         {
