@@ -216,9 +216,9 @@ public class SpawnManagerAuBeach : MonoBehaviour
                 roadPrefabIndex = 0;
             }
             
-            var _road = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + i * 230, 0), Quaternion.identity);
+            var road = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + i * 230, 0), Quaternion.identity);
       
-            roads[i] = new Roads(_road);
+            roads[i] = new Roads(road);
             
             roads[i].road.transform.SetParent(roadPos);
 

@@ -187,15 +187,15 @@ public class SpawnManagerSkyRocks : MonoBehaviour
         roads = new Roads[13];
         roadIndexes = new List<int>();
 
-        int roadIndex = 0;
+        int roadPrefabIndex = 0;
         for (int i = 0; i < roads.Length; i++)
         {
-            if (roadIndex > roadPrefabs.Length - 1)
+            if (roadPrefabIndex > roadPrefabs.Length - 1)
             {
-                roadIndex = 0;
+                roadPrefabIndex = 0;
             }
 
-            var road = Instantiate(roadPrefabs[roadIndex], new Vector3(0, begin + i * 230f, 0), Quaternion.identity);
+            var road = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + i * 230f, 0), Quaternion.identity);
             roads[i] = new Roads(road);
             roads[i].road.transform.SetParent(roadPos);
             roads[i].road.SetActive(false);
@@ -203,7 +203,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
             roads[i].rightArrow.SetActive(false);
             roadIndexes.Insert(i, i);
 
-            roadIndex++;
+            roadPrefabIndex++;
         }
 
         roads[0].road.transform.localPosition = new Vector3(0, begin, 0);

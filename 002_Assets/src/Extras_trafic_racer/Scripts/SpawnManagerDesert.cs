@@ -187,7 +187,6 @@ public class SpawnManagerDesert : MonoBehaviour
     {
         roadPrefabs = levelSettings.roads;
 
-        int roadPrefabIndex = 0;
         int currentRoadPrefab = 0;
 
         roads = new Roads[13];

@@ -201,8 +201,8 @@ public class SpawnManagerBridge : MonoBehaviour {
                 i = 0;
             }
 
-            GameObject roadPrefab = Instantiate(roadPrefabs[indexToSpawn], new Vector3(0, begin + j * 230f, 0), Quaternion.identity);
-            roads[j] = new Roads(roadPrefab);
+            GameObject road = Instantiate(roadPrefabs[indexToSpawn], new Vector3(0, begin + j * 230f, 0), Quaternion.identity);
+            roads[j] = new Roads(road);
             roads[j].road.transform.SetParent(roadPos);
             roads[j].road.SetActive(false);
 

@@ -236,7 +236,6 @@ public class SpawnManagerSurfSpot : MonoBehaviour
     private void InitRoads()
     {
         roadPrefabs = levelSettings.roads;
-        int roadIndex = 0;
 
         roads = new Roads[13];
         roadIndexes = new List<int>();
@@ -248,8 +247,8 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                 roadPrefabsIndex = 0;
             }
 
-            GameObject roadPrefab = Instantiate(roadPrefabs[roadPrefabsIndex], new Vector3(0f, begin + (i * 230f), 0f), Quaternion.identity);
-            roads[i] = new Roads(roadPrefab);
+            GameObject road = Instantiate(roadPrefabs[roadPrefabsIndex], new Vector3(0f, begin + (i * 230f), 0f), Quaternion.identity);
+            roads[i] = new Roads(road);
 
             roads[i].road.transform.SetParent(roadPos);
 
@@ -323,7 +322,7 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                 levelObstacles[j].SetActive(false);
             }
 
-            SettingObstacles(0 * obstacles.Length);
+            SettingObstacles(0);
             
             limitPillarCount = 2 * obstacles.Length;
 

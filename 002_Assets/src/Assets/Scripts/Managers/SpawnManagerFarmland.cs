@@ -199,21 +199,21 @@ public class SpawnManagerFarmland : MonoBehaviour
         roads = new Roads[13];
         roadIndexes = new System.Collections.Generic.List<int>();
 
-        int sign = 0;
+        int roadPrefabIndex = 0;
         for (int i = 0; i < roads.Length; i++)
         {
-            if (sign > roadPrefabs.Length - 1)
+            if (roadPrefabIndex > roadPrefabs.Length - 1)
             {
-                sign = 0;
+                roadPrefabIndex = 0;
             }
-            GameObject roadFirst = Instantiate(roadPrefabs[additionalIndex], new Vector3(0f, begin + i * 230f, 0f), Quaternion.identity);
-            roads[i] = new Roads(roadFirst);
+            GameObject road = Instantiate(roadPrefabs[additionalIndex], new Vector3(0f, begin + i * 230f, 0f), Quaternion.identity);
+            roads[i] = new Roads(road);
             roads[i].road.transform.SetParent(roadPos);
             roads[i].road.SetActive(false);
             roads[i].leftArrow.SetActive(false);
             roads[i].rightArrow.SetActive(false);
             roadIndexes.Insert(i, i);
-            sign++;
+            roadPrefabIndex++;
         }
         roads[0].road.transform.localPosition = new Vector3(0f, begin, 0f);
         roads[0].road.SetActive(true);

@@ -216,17 +216,16 @@ public class SpawnManagerRusWinter : MonoBehaviour
     private void InitRoads()
     {
         roadPrefabs = levelSettings.roads;
-        int i = 0;
         roads = new Roads[13];
         roadIndexes = new List<int>();
-        int ii = 0;
+        int roadPrefabIndex = 0;
         for (int index = 0; index < roads.Length; index++)
         {
-            if (ii > roadPrefabs.Length - 1)
+            if (roadPrefabIndex > roadPrefabs.Length - 1)
             {
-                ii = 0;
+                roadPrefabIndex = 0;
             }
-            GameObject road = Instantiate(roadPrefabs[ii], new Vector3(0f, begin + index * 230f, 0f), Quaternion.identity);
+            GameObject road = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0f, begin + index * 230f, 0f), Quaternion.identity);
             roads[index] = new Roads(road);
             roads[index].road.transform.SetParent(roadPos);
             roads[index].road.SetActive(false);
@@ -234,7 +233,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
             roads[index].rightArrow.SetActive(false);
 
             roadIndexes.Insert(index, index);
-            ii++;
+            roadPrefabIndex++;
         }
 
         roads[0].road.transform.localPosition = new Vector3(0f, begin, 0f);
@@ -282,13 +281,13 @@ public class SpawnManagerRusWinter : MonoBehaviour
                 obstacles = new GameObject[10];
             }
             levelObstacles = new List<GameObject>();
-            for (int index = 0; index < 1 * obstacles.Length; index++)
+            for (int index = 0; index < obstacles.Length; index++)
             {
                 levelObstacles.Insert(index, Instantiate(obstaclePrefabs[0], new Vector3(0f, 20f, 0f), Quaternion.identity));
                 levelObstacles[index].transform.SetParent(roadPos);
                 levelObstacles[index].SetActive(false);
             }
-            SettingObstacles(0 * obstacles.Length);
+            SettingObstacles(0);
 
             limitPillarCount = 2 * obstacles.Length;
             currentObstacle = 0;
