@@ -383,8 +383,8 @@ public class SpawnManagerAuBeach : MonoBehaviour
                     obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(UnityEngine.Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0.0f);
                     obstacles[i] = obstaclesAvoid[avoidIndex];
 
-                    float randomYversion = UnityEngine.Random.Range(0f, 360f);
-                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomYversion, 90f, 90f);
+                    float randomAngle = UnityEngine.Random.Range(0f, 360f);
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomAngle, 90f, 90f);
 
                     avoidIndex++;
                 }
@@ -397,8 +397,8 @@ public class SpawnManagerAuBeach : MonoBehaviour
                     obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(UnityEngine.Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0.0f);
                     obstacles[i] = obstaclesAvoid[avoidIndex];
 
-                    float randomYversion = UnityEngine.Random.Range(0f, 360f);
-                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomYversion, 90f, 90f);
+                    float randomAngle = UnityEngine.Random.Range(0f, 360f);
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomAngle, 90f, 90f);
 
                     avoidIndex++;
                 }
@@ -1233,20 +1233,20 @@ public class SpawnManagerAuBeach : MonoBehaviour
 
     private void TutorialWallTap()
     {
-        int index;
+        int wallTapIndex;
 
         if(roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
         {
-            index = currentRoad;
+            wallTapIndex = currentRoad;
         }
         else
         {
-            index = nextRoad;
+            wallTapIndex = nextRoad;
         }
 
         if (tutorialWallTapCount < 2)
         {
-            if (roads[index].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
+            if (roads[wallTapIndex].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
             {
                 if (currentCar.GetComponent<CarControllerMobile>().enabled == false)
                 {
@@ -1262,7 +1262,7 @@ public class SpawnManagerAuBeach : MonoBehaviour
                 tutorialWallTapCount++;
                 PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
             }
-            else if (roads[index].road.CompareTag("Wall Tap Right") && currentCar.transform.position.x < 0)
+            else if (roads[wallTapIndex].road.CompareTag("Wall Tap Right") && currentCar.transform.position.x < 0)
             {
                 if (currentCar.GetComponent<CarControllerMobile>().enabled == false)
                 {

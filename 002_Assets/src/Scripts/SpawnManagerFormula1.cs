@@ -589,14 +589,14 @@ public class SpawnManagerFormula1 : MonoBehaviour
             {
                 RespawnTurn360();
 
-                int x = Random.Range(0, 101);
+                int chance = Random.Range(0, 101);
 
-                if (x < coinChance)
+                if (chance < coinChance)
                 {
                     RespawnCoin(turn360.transform.localPosition, false, 2);
                 }
 
-                Debug.Log("Turn 360 " + x);
+                Debug.Log("Turn 360 " + chance);
 
                 beginTurn360 = 0f;
                 is360 = true;
@@ -745,14 +745,14 @@ public class SpawnManagerFormula1 : MonoBehaviour
 
                 for (int i = 0; i < 2; i++)
                 {
-                    int x = Random.Range(0, 101);
+                    int chance = Random.Range(0, 101);
 
-                    if (x < coinChance)
+                    if (chance < coinChance)
                     {
                         RespawnCoin(roads[nextRoad].road.transform.localPosition, true, i);
                     }
 
-                    Debug.Log("Wall Tap Coin " + x);
+                    Debug.Log("Wall Tap Coin " + chance);
                 }
             }
             else
@@ -1150,14 +1150,14 @@ public class SpawnManagerFormula1 : MonoBehaviour
             pillars[random].SetActive(true);
             pillars[random + 1].SetActive(false);
 
-            int x = Random.Range(0, 101);
+            int chance = Random.Range(0, 101);
 
-            if (x < coinChance)
+            if (chance < coinChance)
             {
                 RespawnCoin(new Vector3(-10, pillars[random].transform.localPosition.y, 0), false, 3);
             }
 
-            Debug.Log("Pillars Coin " + x);
+            Debug.Log("Pillars Coin " + chance);
         }
         else
         {
@@ -1176,14 +1176,14 @@ public class SpawnManagerFormula1 : MonoBehaviour
             pillars[random].SetActive(true);
             pillars[random - 1].SetActive(false);
 
-            int x = Random.Range(0, 101);
+            int chance = Random.Range(0, 101);
 
-            if (x < coinChance)
+            if (chance < coinChance)
             {
                 RespawnCoin(new Vector3(10, pillars[random].transform.localPosition.y, 0), false, 3);
             }
 
-            Debug.Log("Pillars Coin " + x);
+            Debug.Log("Pillars Coin " + chance);
         }
     }
 
@@ -1283,21 +1283,21 @@ public class SpawnManagerFormula1 : MonoBehaviour
 
     private void TutorialWallTap()
     {
-        int currentRoadIndex;
+        int wallTapIndex;
 
         if (roads[currentRoad].road.CompareTag("Wall Tap Left") ||
             roads[currentRoad].road.CompareTag("Wall Tap Right"))
         {
-            currentRoadIndex = currentRoad;
+            wallTapIndex = currentRoad;
         }
         else
         {
-            currentRoadIndex = nextRoad;
+            wallTapIndex = nextRoad;
         }
 
         if (tutorialWallTapCount < 2)
         {
-            if (roads[currentRoadIndex].road.CompareTag("Wall Tap Left"))
+            if (roads[wallTapIndex].road.CompareTag("Wall Tap Left"))
             {
                 if (currentCar.transform.position.x > 0f)
                 {
@@ -1316,7 +1316,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
                     PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
                 }
             }
-            else if (roads[currentRoadIndex].road.CompareTag("Wall Tap Right"))
+            else if (roads[wallTapIndex].road.CompareTag("Wall Tap Right"))
             {
                 if (currentCar.transform.position.x < 0f)
                 {

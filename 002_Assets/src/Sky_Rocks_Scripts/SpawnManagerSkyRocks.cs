@@ -275,22 +275,22 @@ public class SpawnManagerSkyRocks : MonoBehaviour
             obstaclesAvoid = new GameObject[4];
             obstacles = new GameObject[10];
 
-            int collectIndex = 0;
+            int prefabIndex = 0;
             int count = 0;
             levelObstacles = new List<GameObject>();
 
             for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
             {
-                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[collectIndex], new Vector3(0, 20f, 0), Quaternion.identity));
+                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[prefabIndex], new Vector3(0, 20f, 0), Quaternion.identity));
                 levelObstacles[i].transform.SetParent(roadPos);
                 levelObstacles[i].SetActive(false);
                 count++;
 
-                if (collectIndex < 3)
+                if (prefabIndex < 3)
                 {
                     if (count == 2)
                     {
-                        collectIndex++;
+                        prefabIndex++;
                         count = 0;
                     }
                 }
@@ -298,7 +298,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
                 {
                     if (count == 1)
                     {
-                        collectIndex++;
+                        prefabIndex++;
                         count = 0;
                     }
                 }
@@ -1213,19 +1213,19 @@ public class SpawnManagerSkyRocks : MonoBehaviour
 
     private void TutorialWallTap()
     {
-        int index;
+        int wallTapIndex;
         if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
         {
-            index = currentRoad;
+            wallTapIndex = currentRoad;
         }
         else
         {
-            index = nextRoad;
+            wallTapIndex = nextRoad;
         }
         
         if (tutorialWallTapCount < 2)
         {
-            if (roads[index].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
+            if (roads[wallTapIndex].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
             {
                 if (!currentCar.GetComponent<CarControllerMobile>().enabled)
                 {
@@ -1239,7 +1239,7 @@ public class SpawnManagerSkyRocks : MonoBehaviour
                 tutorialWallTapCount++;
                 PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
             }
-            else if (roads[index].road.CompareTag("Wall Tap Right"))
+            else if (roads[wallTapIndex].road.CompareTag("Wall Tap Right"))
             {
                 if (currentCar.transform.position.x < 0)
                 {

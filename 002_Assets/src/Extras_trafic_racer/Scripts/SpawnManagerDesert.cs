@@ -266,7 +266,7 @@ public class SpawnManagerDesert : MonoBehaviour
             levelObstacles = new List<GameObject>();
 
             int obstaclePrefabIndex = 0;
-            int currentObstaclePrefab = 0;
+            int count = 0;
 
             for (int i = 0; i < obstacles.Length; i++)
             {
@@ -274,7 +274,7 @@ public class SpawnManagerDesert : MonoBehaviour
                 levelObstacles[i].transform.SetParent(roadPos);
                 levelObstacles[i].SetActive(false);
 
-                currentObstaclePrefab++;
+                count++;
                 obstaclePrefabIndex++;
 
                 levelObstacles[i].transform.localEulerAngles = new Vector3(270, 90, 90);
@@ -292,7 +292,7 @@ public class SpawnManagerDesert : MonoBehaviour
             obstacles = new GameObject[10];
 
             int obstaclePrefabIndex = 0;
-            int currentObstaclePrefab = 0;
+            int count = 0;
 
             levelObstacles = new List<GameObject>();
 
@@ -302,22 +302,22 @@ public class SpawnManagerDesert : MonoBehaviour
                 levelObstacles[i].transform.SetParent(roadPos);
                 levelObstacles[i].SetActive(false);
 
-                currentObstaclePrefab++;
+                count++;
 
                 if (obstaclePrefabIndex < 3)
                 {
-                    if (currentObstaclePrefab == 2)
+                    if (count == 2)
                     {
                         obstaclePrefabIndex++;
-                        currentObstaclePrefab = 0;
+                        count = 0;
                     }
                 }
                 else
                 {
-                    if (currentObstaclePrefab == 1)
+                    if (count == 1)
                     {
                         obstaclePrefabIndex++;
-                        currentObstaclePrefab = 0;
+                        count = 0;
                     }
                 }
                 
@@ -605,12 +605,12 @@ public class SpawnManagerDesert : MonoBehaviour
             if (currentTurn360Delay == turn360Delay)
             {
                 RespawnTurn360();
-                int isCoin = UnityEngine.Random.Range(0, 101);
-                if (isCoin < coinChance)
+                int chance = UnityEngine.Random.Range(0, 101);
+                if (chance < coinChance)
                 {
                     RespawnCoin(turn360.transform.localPosition, false, 2);
                 }
-                Debug.Log("Turn 360 " + isCoin);
+                Debug.Log("Turn 360 " + chance);
 
                 beginTurn360 = 0;
                 is360 = true;
@@ -762,12 +762,12 @@ public class SpawnManagerDesert : MonoBehaviour
 
                 for (int i = 0; i < 2; i++)
                 {
-                    int isCoin = UnityEngine.Random.Range(0, 101);
-                    if (isCoin < coinChance)
+                    int chance = UnityEngine.Random.Range(0, 101);
+                    if (chance < coinChance)
                     {
                         RespawnCoin(roads[nextRoad].road.transform.localPosition, true, i);
                     }
-                    Debug.Log("Wall Tap Coin " + isCoin);
+                    Debug.Log("Wall Tap Coin " + chance);
                 }
             } 
             else
@@ -1132,12 +1132,12 @@ public class SpawnManagerDesert : MonoBehaviour
             }
             pillars[random].SetActive(true);
             pillars[random + 1].SetActive(false);
-            int isCoin = UnityEngine.Random.Range(0, 101);
-            if (isCoin < coinChance)
+            int chance = UnityEngine.Random.Range(0, 101);
+            if (chance < coinChance)
             {
                 RespawnCoin(new Vector3(-10, pillars[random].transform.localPosition.y, 0), false, 3);
             }
-            Debug.Log("Pillars Coin " + isCoin);
+            Debug.Log("Pillars Coin " + chance);
         }
         else if (random == 1)
         {
@@ -1151,12 +1151,12 @@ public class SpawnManagerDesert : MonoBehaviour
             }
             pillars[random].SetActive(true);
             pillars[random - 1].SetActive(false);
-            int isCoin = UnityEngine.Random.Range(0, 101);
-            if (isCoin < coinChance)
+            int chance = UnityEngine.Random.Range(0, 101);
+            if (chance < coinChance)
             {
                 RespawnCoin(new Vector3(10, pillars[random].transform.localPosition.y, 0), false, 3);
             }
-            Debug.Log("Pillars Coin " + isCoin);
+            Debug.Log("Pillars Coin " + chance);
         }
         
     }

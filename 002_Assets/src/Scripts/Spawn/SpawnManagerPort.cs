@@ -368,47 +368,47 @@ public class SpawnManagerPort : MonoBehaviour
         SettingObstaclesAvoidence();
         SettingObstaclesCollect();
 
-        int a = 0;
-        int b = 0;
+        int avoidIndex = 0;
+        int collectIndex = 0;
 
         for (int i = 0; i < obstaclesAvoid.Length + obstaclesCollect.Length; i++)
         {
             if (Random.Range(0, 101) < 50)
             {
-                if (b < obstaclesCollect.Length)
+                if (collectIndex < obstaclesCollect.Length)
                 {
                     Debug.Log(11);
-                    obstaclesCollect[b].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesCollect[b];
-                    b++;
+                    obstaclesCollect[collectIndex].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesCollect[collectIndex];
+                    collectIndex++;
                 }
                 else
                 {
                     Debug.Log(12);
-                    obstaclesAvoid[a].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesAvoid[a];
+                    obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesAvoid[avoidIndex];
                     var randomAngle = Random.Range(0f, 360f);
-                    obstaclesAvoid[a].transform.localEulerAngles = new Vector3(randomAngle, 90, 90);
-                    a++;
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomAngle, 90, 90);
+                    avoidIndex++;
                 }
             }
             else
             {
-                if (a < obstaclesAvoid.Length)
+                if (avoidIndex < obstaclesAvoid.Length)
                 {
                     Debug.Log(21);
-                    obstaclesAvoid[a].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesAvoid[a];
+                    obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesAvoid[avoidIndex];
                     var randomAngle = Random.Range(0f, 360f);
-                    obstaclesAvoid[a].transform.localEulerAngles = new Vector3(randomAngle, 90, 90);
-                    a++;
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(randomAngle, 90, 90);
+                    avoidIndex++;
                 }
                 else
                 {
                     Debug.Log(22);
-                    obstaclesCollect[b].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesCollect[b];
-                    b++;
+                    obstaclesCollect[collectIndex].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesCollect[collectIndex];
+                    collectIndex++;
                 }
             }
         }
@@ -819,10 +819,10 @@ public class SpawnManagerPort : MonoBehaviour
 
     private int FirstRandomWallTap()
     {
-        bool notWallTap = false;
+        bool isFound = false;
         int res = -1;
 
-        while (!notWallTap)
+        while (!isFound)
         {
             res = Random.Range(0, roadIndexes.Count);
 
@@ -830,7 +830,7 @@ public class SpawnManagerPort : MonoBehaviour
             {
                 if (!roads[roadIndexes[res]].road.CompareTag("Wall Tap Left") && !roads[roadIndexes[res]].road.CompareTag("Wall Tap Right"))
                 {
-                    notWallTap = true;
+                    isFound = true;
                 }
             }
 
@@ -838,7 +838,7 @@ public class SpawnManagerPort : MonoBehaviour
             {
                 if (roads[roadIndexes[res]].road.CompareTag("Wall Tap Left") || roads[roadIndexes[res]].road.CompareTag("Wall Tap Right"))
                 {
-                    notWallTap = true;
+                    isFound = true;
                 }
             }
         }

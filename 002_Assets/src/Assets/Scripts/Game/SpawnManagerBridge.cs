@@ -266,8 +266,7 @@ public class SpawnManagerBridge : MonoBehaviour {
 
             for (int i = 0; i < obstacles.Length; i++)
              {
-                GameObject obstaclePrefab = Instantiate(obstaclePrefabs[1], new Vector3(0, 20f, 0), Quaternion.identity);
-                levelObstacles.Insert(i, obstaclePrefab);
+                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[1], new Vector3(0, 20f, 0), Quaternion.identity));
             }
 
             for (int i = 0; i < obstacles.Length; i++)
@@ -288,24 +287,23 @@ public class SpawnManagerBridge : MonoBehaviour {
             obstaclesCollect = new GameObject[6];
             obstaclesAvoid = new GameObject[4];
             obstacles = new GameObject[10];
-            int k = 0;
+            int prefabIndex = 0;
             int count = 0;
 
             //spawn level obstacles
             levelObstacles = new List<GameObject>();
             for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
             {
-                GameObject obstaclePrefab = Instantiate(obstaclePrefabs[k], new Vector3(0, 20f, 0), Quaternion.identity);
-                levelObstacles.Insert(i, obstaclePrefab);
+                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[prefabIndex], new Vector3(0, 20f, 0), Quaternion.identity));
                 levelObstacles[i].transform.SetParent(roadPos);
                 levelObstacles[i].SetActive(false);
                 count++;
 
-                if (k < 3)
+                if (prefabIndex < 3)
                 {
                     if (count == 2)
                     {
-                        k++;
+                        prefabIndex++;
                         count = 0;
                     }
                 }
@@ -313,7 +311,7 @@ public class SpawnManagerBridge : MonoBehaviour {
                 {
                     if (count == 1)
                     {
-                        k++;
+                        prefabIndex++;
                         count = 0;
                     }
                 }
@@ -340,48 +338,48 @@ public class SpawnManagerBridge : MonoBehaviour {
     {
         SettingObstaclesAvoidence();
         SettingObstaclesCollect();
-        int m = 0;    // Index of avoid obstacles
-        int l = 0;    // Index of collecting obstacles
+        int avoidIndex = 0;
+        int collectIndex = 0;
         for (int i = 0; i < obstaclesAvoid.Length + obstaclesCollect.Length; i++)
         {
             if (Random.Range(0, 101) < 50)
             {
-                if (l < obstaclesCollect.Length)
+                if (collectIndex < obstaclesCollect.Length)
                 {
                     Debug.Log(11);
-                    obstaclesCollect[l].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesCollect[l];
-                    l++;
+                    obstaclesCollect[collectIndex].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesCollect[collectIndex];
+                    collectIndex++;
                 }
                 else
                 {
                     Debug.Log(12);
-                    obstaclesAvoid[m].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesAvoid[m];
+                    obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesAvoid[avoidIndex];
 
                     float eulRotationAvoidObstacle = Random.Range(0f, 360f);
-                    obstaclesAvoid[m].transform.localEulerAngles = new Vector3(eulRotationAvoidObstacle, 90f, 90f);
-                    m++;
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(eulRotationAvoidObstacle, 90f, 90f);
+                    avoidIndex++;
                 }
             }
             else
             {
-                if (m < obstaclesAvoid.Length)
+                if (avoidIndex < obstaclesAvoid.Length)
                 {
                     Debug.Log(21);
-                    obstaclesAvoid[m].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesAvoid[m];
+                    obstaclesAvoid[avoidIndex].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesAvoid[avoidIndex];
 
                     float eulRotationAvoidObstacle = Random.Range(0f, 360f);
-                    obstaclesAvoid[m].transform.localEulerAngles = new Vector3(eulRotationAvoidObstacle, 90f, 90f);
-                    m++;
+                    obstaclesAvoid[avoidIndex].transform.localEulerAngles = new Vector3(eulRotationAvoidObstacle, 90f, 90f);
+                    avoidIndex++;
                 }
                 else
                 {
                     Debug.Log(22);
-                    obstaclesCollect[l].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
-                    obstacles[i] = obstaclesCollect[l];
-                    l++;
+                    obstaclesCollect[collectIndex].transform.localPosition = new Vector3(Random.Range(-9f, 9f), i * obstacleDistance + beginObstacle, 0);
+                    obstacles[i] = obstaclesCollect[collectIndex];
+                    collectIndex++;
                 }
             }
         }

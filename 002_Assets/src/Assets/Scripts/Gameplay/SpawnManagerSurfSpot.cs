@@ -407,8 +407,8 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                     Debug.Log(12);
                     obstaclesAvoid[avoidCounter].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0f);
                     obstacles[i] = obstaclesAvoid[avoidCounter];
-                    float numb = Random.Range(0f, 360f);
-                    obstaclesAvoid[avoidCounter].transform.localEulerAngles = new Vector3(numb, 90f, 90f);
+                    float randomAngle = Random.Range(0f, 360f);
+                    obstaclesAvoid[avoidCounter].transform.localEulerAngles = new Vector3(randomAngle, 90f, 90f);
                     avoidCounter++;
                 }
             }
@@ -419,8 +419,8 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                     Debug.Log(21);
                     obstaclesAvoid[avoidCounter].transform.localPosition = new Vector3(Random.Range(-11.3f, 11.3f), i * obstacleDistance + beginObstacle, 0f);
                     obstacles[i] = obstaclesAvoid[avoidCounter];
-                    float numb = Random.Range(0f, 360f);
-                    obstaclesAvoid[avoidCounter].transform.localEulerAngles = new Vector3(numb, 90f, 90f);
+                    float randomAngle = Random.Range(0f, 360f);
+                    obstaclesAvoid[avoidCounter].transform.localEulerAngles = new Vector3(randomAngle, 90f, 90f);
                     avoidCounter++;
                 }
                 else
@@ -1286,20 +1286,20 @@ public class SpawnManagerSurfSpot : MonoBehaviour
 
     private void TutorialWallTap()
     {
-        int nextRoad = 0;
+        int wallTapIndex = 0;
 
         if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
         {
-            nextRoad = currentRoad;
+            wallTapIndex = currentRoad;
         }
         else
         {
-            nextRoad = this.nextRoad;
+            wallTapIndex = nextRoad;
         }
         
         if(tutorialWallTapCount < 2)
         {
-            if (roads[nextRoad].road.CompareTag("Wall Tap Left"))
+            if (roads[wallTapIndex].road.CompareTag("Wall Tap Left"))
             {
                 if (currentCar.transform.position.x > 0 )
                 {
@@ -1317,7 +1317,7 @@ public class SpawnManagerSurfSpot : MonoBehaviour
                     PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
                 }
             }
-            else if (roads[nextRoad].road.CompareTag("Wall Tap Right"))
+            else if (roads[wallTapIndex].road.CompareTag("Wall Tap Right"))
             {
                 if (currentCar.transform.position.x < 0)
                 {

@@ -271,10 +271,10 @@ public class SpawnManagerFarmland : MonoBehaviour
                 obstacles = new GameObject[10];
             }
             
-            int dynIterator = 0;
+            int prefabCounter = 0;
             levelObstacles = new System.Collections.Generic.List<GameObject>();
 
-            for (int i = dynIterator * obstacles.Length; i < obstacles.Length + (dynIterator) * obstacles.Length; i++)
+            for (int i = prefabCounter * obstacles.Length; i < obstacles.Length + (prefabCounter) * obstacles.Length; i++)
             {
                 levelObstacles.Insert(i, Instantiate(obstaclePrefabs[additionalIndex], new Vector3(0f, 20f, 0f), Quaternion.identity));
                 levelObstacles[i].transform.SetParent(roadPos);
@@ -290,29 +290,29 @@ public class SpawnManagerFarmland : MonoBehaviour
             obstaclesCollect = new GameObject[6];
             obstaclesAvoid = new GameObject[4];
             obstacles = new GameObject[10];
-            int dynIterator = 0;
-            int iterator = 0;
+            int prefabIndex = 0;
+            int count = 0;
             levelObstacles = new System.Collections.Generic.List<GameObject>();
             for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
             {
-                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[dynIterator], new Vector3(0f, 20f, 0f), Quaternion.identity));
+                levelObstacles.Insert(i, Instantiate(obstaclePrefabs[prefabIndex], new Vector3(0f, 20f, 0f), Quaternion.identity));
                 levelObstacles[i].transform.SetParent(roadPos);
                 levelObstacles[i].SetActive(false);
-                iterator++;
-                if (dynIterator < 3)
+                count++;
+                if (prefabIndex < 3)
                 {
-                    if (iterator == 2)
+                    if (count == 2)
                     {
-                        dynIterator++;
-                        iterator = 0;
+                        prefabIndex++;
+                        count = 0;
                     }
                 }
                 else
                 {
-                    if (iterator == 1)
+                    if (count == 1)
                     {
-                        dynIterator++;
-                        iterator = 0;
+                        prefabIndex++;
+                        count = 0;
                     }
                 }
             }
@@ -1176,18 +1176,18 @@ public class SpawnManagerFarmland : MonoBehaviour
 
     private void TutorialWallTap()
     {
-        int roadTmp;
+        int wallTapIndex;
         if (roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
         {
-            roadTmp = currentRoad;
+            wallTapIndex = currentRoad;
         }
         else
         {
-            roadTmp = nextRoad;
+            wallTapIndex = nextRoad;
         }
         if (tutorialWallTapCount < 2)
         {
-            if (roads[roadTmp].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
+            if (roads[wallTapIndex].road.CompareTag("Wall Tap Left") && currentCar.transform.position.x > 0)
             {
                 if (!currentCar.GetComponent<CarControllerMobile>().enabled)
                     StartCoroutine(currentCar.GetComponent<CarControllerKeyboard>().TranslateToWall(11.9f, -11.25f));
@@ -1197,7 +1197,7 @@ public class SpawnManagerFarmland : MonoBehaviour
                 tutorialWallTapCount++;
                 PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
             }
-            else if (roads[roadTmp].road.CompareTag("Wall Tap Right"))
+            else if (roads[wallTapIndex].road.CompareTag("Wall Tap Right"))
             {
                 if (currentCar.transform.position.x < 0)
                 {

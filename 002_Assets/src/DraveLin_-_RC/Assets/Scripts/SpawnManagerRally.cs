@@ -249,7 +249,7 @@ public class SpawnManagerRally : MonoBehaviour
             obstacles = new GameObject[10];
 
             int prefabIndex = 0;
-            int gameObjectPosition = 0;
+            int count = 0;
             levelObstacles = new System.Collections.Generic.List<GameObject>();
 
             for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
@@ -258,22 +258,22 @@ public class SpawnManagerRally : MonoBehaviour
                 levelObstacles[i].transform.SetParent(roadPos);
                 levelObstacles[i].SetActive(false);
 
-                gameObjectPosition++;
+                count++;
 
                 if (prefabIndex < 3)
                 {
-                    if (gameObjectPosition == 2)
+                    if (count == 2)
                     {
                         prefabIndex++;
-                        gameObjectPosition = 0;
+                        count = 0;
                     }
                 }
                 else
                 {
-                    if (gameObjectPosition == 1)
+                    if (count == 1)
                     {
                         prefabIndex++;
-                        gameObjectPosition = 0;
+                        count = 0;
                     }
                 }
             }

@@ -1153,19 +1153,19 @@ public class SpawnManagerRusWinter : MonoBehaviour
     }
     private void TutorialWallTap()
     {
-        int temp;
+        int wallTapIndex;
         if(roads[currentRoad].road.CompareTag("Wall Tap Left") || roads[currentRoad].road.CompareTag("Wall Tap Right"))
         {
-            temp = currentRoad;
+            wallTapIndex = currentRoad;
         }
         else
         {
-            temp = nextRoad;
+            wallTapIndex = nextRoad;
         }
 
         if (tutorialWallTapCount < 2)
         {
-            if (roads[temp].road.CompareTag("Wall Tap Left"))
+            if (roads[wallTapIndex].road.CompareTag("Wall Tap Left"))
             {
                 if (currentCar.transform.position.x > 0)
                 {
@@ -1182,7 +1182,7 @@ public class SpawnManagerRusWinter : MonoBehaviour
                     PlayerPrefs.SetInt("TutorialWallTapCount", tutorialWallTapCount);
                 }
             }
-            else if (roads[temp].road.CompareTag("Wall Tap Right"))
+            else if (roads[wallTapIndex].road.CompareTag("Wall Tap Right"))
             {
                 if (currentCar.transform.position.x < 0)
                 {
