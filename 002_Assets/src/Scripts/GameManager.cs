@@ -1280,14 +1280,14 @@ public class GameManager : MonoBehaviour
 
     public void RandomCars()
     {
-        int coinCount = 0;
+        int unlockedCount = 0;
 
         for (int i = 0; i < carsSO.Length; i++)
         {
             if (PlayerPrefs.GetInt("Car Unlock" + carsSO[i].carName) == 1 && i != PlayerPrefs.GetInt("Current Car"))
             {
-                unlockedCars.Insert(coinCount, i);
-                coinCount++;
+                unlockedCars.Insert(unlockedCount, i);
+                unlockedCount++;
             }
         }
 
@@ -1479,8 +1479,8 @@ public class GameManager : MonoBehaviour
         //first launch gift
         if (giftCount == 1 && firstLaunchGift)
         {
-            ulong Ticks = (ulong)DateTime.Now.Ticks;
-            PlayerPrefs.SetString("First Gift Time", Ticks.ToString());
+            ulong ticks = (ulong)DateTime.Now.Ticks;
+            PlayerPrefs.SetString("First Gift Time", ticks.ToString());
             PlayerPrefs.SetInt("FirstLaunchCoinReward", 1);
             SceneManager.LoadScene(Menus.Roulette.ToString());
         }       
@@ -1743,10 +1743,10 @@ public class GameManager : MonoBehaviour
         }
     }
 
-    void ShowTempGiftPanel(string tutorialText)
+    void ShowTempGiftPanel(string carName)
     {
         tempGiftCarPanel.SetActive(true);
-        tempGiftCarText.text = tutorialText;
+        tempGiftCarText.text = carName;
         pauseButton.gameObject.SetActive(false);
         finishScoreText.gameObject.SetActive(false);
         newHighscoreText.gameObject.SetActive(false);
@@ -1768,13 +1768,13 @@ public class GameManager : MonoBehaviour
 
     public void TempGiftCar()
     {
-        string tutorialText = carsSO[PlayerPrefs.GetInt("TempCar")].carName;
+        string carName = carsSO[PlayerPrefs.GetInt("TempCar")].carName;
 
         localizeOkGiftCarText.localizationKey = "tryNow";
         localizeOkGiftCarText.UpdateLocale();
 
         tempGiftCarImage.sprite = tempGiftCarSprites[PlayerPrefs.GetInt("TempCar")];
-        ShowTempGiftPanel(tutorialText);
+        ShowTempGiftPanel(carName);
         laterButton.gameObject.SetActive(false);
         okGiftCarButton.onClick.RemoveAllListeners();
         okGiftCarButton.onClick.AddListener(() =>
@@ -1796,13 +1796,13 @@ public class GameManager : MonoBehaviour
 
     public void EndGiftCar()
     {
-        string tutorialText = carsSO[PlayerPrefs.GetInt("TempCar")].carName;
+        string carName = carsSO[PlayerPrefs.GetInt("TempCar")].carName;
 
         localizeOkGiftCarText.localizationKey = "buy";
         localizeOkGiftCarText.UpdateLocale();
 
         tempGiftCarImage.sprite = tempGiftCarSprites[PlayerPrefs.GetInt("TempCar")];
-        ShowTempGiftPanel(tutorialText);
+        ShowTempGiftPanel(carName);
         laterButton.gameObject.SetActive(true);
         okGiftCarButton.onClick.RemoveAllListeners();
         okGiftCarButton.onClick.AddListener(() =>
@@ -1940,13 +1940,13 @@ public class GameManager : MonoBehaviour
     private void RandomizeQuest(int carIndex)
     {
         List<int> possibleQuest = new List<int>();
-        int coinCount = 0;
+        int possibleCount = 0;
         for (int i = 0; i < quests.Length; i++)
         {
             if (quests[i].carRefers[carIndex] && PlayerPrefs.GetInt("Quest Beaten" + quests[i]) != 1)
             {
-                possibleQuest.Insert(coinCount, i);
-                coinCount++;
+                possibleQuest.Insert(possibleCount, i);
+                possibleCount++;
             }
         }
 
@@ -2107,10 +2107,9 @@ public class GameManager : MonoBehaviour
     private float UpdateTimer()
     {
         ulong ticks = (ulong)DateTime.Now.Ticks;
-        ulong typeChangeTimeTicks = ticks - firstGiftTime;
-        ulong typeChangeTimeMs = typeChangeTimeTicks / 10000;
-        float msToNewType = msToSecondGift - (float)typeChangeTimeMs;
-        float timeSecondGift = msToNewType / 1000;
-        return timeSecondGift;
+        ulong elapsedTicks = ticks - firstGiftTime;
+        ulong elapsedMs = elapsedTicks / 10000;
+        float msLeft = msToSecondGift - elapsedMs;
+        return msLeft / 1000;
     }
 }

@@ -664,18 +664,15 @@ public class ScrollRectSelection : MonoBehaviour {
 	}
 
 	IEnumerator GetPrice (int index) {
-		string localizePrice = string.Empty;
 		priceLocalization.localizationKey = string.Empty;
 		priceLocalization.UpdateLocale();
 		yield return null;
-		localizePrice = IAPManager.instance.GetLocalizedPrice(index);
-		priceText.text = localizePrice;
+		priceText.text = IAPManager.instance.GetLocalizedPrice(index);
 		priceText.enabled = true;
 	}
 
 	IEnumerator PriceLocalization (int index) {
 		priceText.text = "Buy";
-		string localizePrice = "Buy";
 		priceLocalization.localizationKey = "buy";
 		priceLocalization.UpdateLocale();
 		yield return null;
@@ -683,10 +680,10 @@ public class ScrollRectSelection : MonoBehaviour {
 	}
 
 	private string GetCurrency (int index) {
-		string localizePrice = string.Empty;
+		string currency = string.Empty;
 		if (internetConnected) {
-			localizePrice = IAPManager.instance.GetLocalizedCurrency(index);
+			currency = IAPManager.instance.GetLocalizedCurrency(index);
 		}
-		return localizePrice;
+		return currency;
 	}
 }

@@ -432,13 +432,11 @@ public class MainMenuController : MonoBehaviour
 
     private IEnumerator SelectMenu(Menus menu, AudioClip clip)
     {
-        Menus menuLevel = menu;
-
         yield return StartCoroutine(TimeScaleIndependentCoroutine.WaitForRealSeconds(0.1f));
 
         SoundManager.instance.PlayButtonSound(clip);
 
-        AsyncOperation operation = SceneManager.LoadSceneAsync(menuLevel.ToString());
+        AsyncOperation operation = SceneManager.LoadSceneAsync(menu.ToString());
         loadingPanel.SetActive(true);
     }
 
