@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class SpawnManagerFormula1 : MonoBehaviour
@@ -7,11 +8,11 @@ public class SpawnManagerFormula1 : MonoBehaviour
 
     private GameObject[] roadPrefabs;
     private Roads[] roads;
-    private System.Collections.Generic.List<int> roadIndexes;
+    private List<int> roadIndexes;
     private Vector3 carSpawnPosition = new Vector3(0f, 0.53f, 0f);
     private GameObject[] obstaclePrefabs;
     private GameObject[] obstacles;
-    private System.Collections.Generic.List<GameObject> levelObstacles;
+    private List<GameObject> levelObstacles;
     private GameObject[] obstaclesCollect;
     private GameObject[] obstaclesAvoid;
     private GameObject pillarLeftPrefab;
@@ -183,28 +184,28 @@ public class SpawnManagerFormula1 : MonoBehaviour
 
         int roadPrefabIndex = 0;
         roads = new Roads[13];
-        roadIndexes = new System.Collections.Generic.List<int>();
+        roadIndexes = new List<int>();
 
-        int a = 0;
+        int roadIndex = 0;
 
-        while (a < roads.Length)
+        while (roadIndex < roads.Length)
         {
             if (roadPrefabIndex > roadPrefabs.Length - 1)
             {
                 roadPrefabIndex = 0;
             }
 
-            GameObject newRoad = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + a * 230, 0),
+            GameObject newRoad = Instantiate(roadPrefabs[roadPrefabIndex], new Vector3(0, begin + roadIndex * 230, 0),
                 Quaternion.identity);
-            roads[a] = new Roads(newRoad);
+            roads[roadIndex] = new Roads(newRoad);
 
-            roads[a].road.transform.SetParent(roadPos);
-            roads[a].road.SetActive(false);
-            roads[a].leftArrow.SetActive(false);
-            roads[a].rightArrow.SetActive(false);
-            roadIndexes.Insert(a, a);
+            roads[roadIndex].road.transform.SetParent(roadPos);
+            roads[roadIndex].road.SetActive(false);
+            roads[roadIndex].leftArrow.SetActive(false);
+            roads[roadIndex].rightArrow.SetActive(false);
+            roadIndexes.Insert(roadIndex, roadIndex);
 
-            a++;
+            roadIndex++;
             roadPrefabIndex++;
         }
 
@@ -255,7 +256,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
                 obstacles = new GameObject[10];
             }
 
-            levelObstacles = new System.Collections.Generic.List<GameObject>();
+            levelObstacles = new List<GameObject>();
 
             int i = 0;
 
@@ -280,7 +281,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
             int index = 0;
             int count = 0;
 
-            levelObstacles = new System.Collections.Generic.List<GameObject>();
+            levelObstacles = new List<GameObject>();
 
             for (int j = 0; j < (obstaclesCollect.Length + obstaclesAvoid.Length); j++)
             {
@@ -503,8 +504,8 @@ public class SpawnManagerFormula1 : MonoBehaviour
                 secondPowerUp = 0;
             }
 
-            firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
-            secondPowerUpPosition = UnityEngine.Random.Range(5000, 6500);
+            firstPowerUpPosition = Random.Range(1700, 3200);
+            secondPowerUpPosition = Random.Range(5000, 6500);
         }
         else
         {
@@ -520,7 +521,7 @@ public class SpawnManagerFormula1 : MonoBehaviour
 
             setSecondPowerUp = true;
             firstPowerUp = 0;
-            firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
+            firstPowerUpPosition = Random.Range(1700, 3200);
         }
 
         Debug.Log($"{firstPowerUp} {firstPowerUpPosition} {secondPowerUpPosition}");

@@ -352,7 +352,7 @@ public class SpawnManagerDesert : MonoBehaviour
 
         for (int i = 0; i < obstaclesAvoid.Length + obstaclesCollect.Length; i++)
         {
-            if (UnityEngine.Random.Range(0, 101) < 50)
+            if (Random.Range(0, 101) < 50)
             {
                 if (indexCollect < obstaclesCollect.Length)
                 {
@@ -506,7 +506,7 @@ public class SpawnManagerDesert : MonoBehaviour
                 powerUps[1].transform.localRotation = hidingPrefab.transform.rotation;
             }
 
-            if (UnityEngine.Random.value <= 0.5f)
+            if (Random.value <= 0.5f)
             {
                 firstPowerUp = 0;
                 secondPowerUp = 1;
@@ -517,8 +517,8 @@ public class SpawnManagerDesert : MonoBehaviour
                 secondPowerUp = 0;
             }
 
-            firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
-            secondPowerUpPosition = UnityEngine.Random.Range(5000, 6500);
+            firstPowerUpPosition = Random.Range(1700, 3200);
+            secondPowerUpPosition = Random.Range(5000, 6500);
         } 
         else
         {
@@ -535,7 +535,7 @@ public class SpawnManagerDesert : MonoBehaviour
             setSecondPowerUp = true;
 
             firstPowerUp = 0;
-            firstPowerUpPosition = UnityEngine.Random.Range(1700, 3200);
+            firstPowerUpPosition = Random.Range(1700, 3200);
         }
 
         Debug.Log(firstPowerUp + " " + firstPowerUpPosition + " " + secondPowerUpPosition);
@@ -566,7 +566,7 @@ public class SpawnManagerDesert : MonoBehaviour
 
         if (beginCoin >= 20)
         {
-            Vector3 position = new Vector3(UnityEngine.Random.Range(-9f, 9f), beginObstacle + (obstacles.Length / 2) * obstacleDistance + obstacleDistance / 2, 0);
+            Vector3 position = new Vector3(Random.Range(-9f, 9f), beginObstacle + (obstacles.Length / 2) * obstacleDistance + obstacleDistance / 2, 0);
             RespawnCoin(position, false, 4);
             beginCoin = 0;
         }
@@ -605,7 +605,7 @@ public class SpawnManagerDesert : MonoBehaviour
             if (currentTurn360Delay == turn360Delay)
             {
                 RespawnTurn360();
-                int chance = UnityEngine.Random.Range(0, 101);
+                int chance = Random.Range(0, 101);
                 if (chance < coinChance)
                 {
                     RespawnCoin(turn360.transform.localPosition, false, 2);
@@ -762,7 +762,7 @@ public class SpawnManagerDesert : MonoBehaviour
 
                 for (int i = 0; i < 2; i++)
                 {
-                    int chance = UnityEngine.Random.Range(0, 101);
+                    int chance = Random.Range(0, 101);
                     if (chance < coinChance)
                     {
                         RespawnCoin(roads[nextRoad].road.transform.localPosition, true, i);
@@ -1119,7 +1119,7 @@ public class SpawnManagerDesert : MonoBehaviour
 
     private void RespawnPillar()
     {
-        random = UnityEngine.Random.Range(0, 2);
+        random = Random.Range(0, 2);
         if (random == 0)
         {
             if (pillars[random] == null)
@@ -1132,7 +1132,7 @@ public class SpawnManagerDesert : MonoBehaviour
             }
             pillars[random].SetActive(true);
             pillars[random + 1].SetActive(false);
-            int chance = UnityEngine.Random.Range(0, 101);
+            int chance = Random.Range(0, 101);
             if (chance < coinChance)
             {
                 RespawnCoin(new Vector3(-10, pillars[random].transform.localPosition.y, 0), false, 3);
@@ -1151,7 +1151,7 @@ public class SpawnManagerDesert : MonoBehaviour
             }
             pillars[random].SetActive(true);
             pillars[random - 1].SetActive(false);
-            int chance = UnityEngine.Random.Range(0, 101);
+            int chance = Random.Range(0, 101);
             if (chance < coinChance)
             {
                 RespawnCoin(new Vector3(10, pillars[random].transform.localPosition.y, 0), false, 3);

@@ -5,7 +5,7 @@ using System.Collections.Generic;
 //Initaliz/Deinstaliz for almost all obstacles
 public class SpawnManagerPort : MonoBehaviour
 {
-    //коэффициент относительно which obstacle can spawn
+    //bound within which obstacles can spawn
     private const float commonObstaclesBound = 11.5f;
 
     #region Roads Variables

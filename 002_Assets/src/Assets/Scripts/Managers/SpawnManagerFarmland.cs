@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class SpawnManagerFarmland : MonoBehaviour
@@ -10,14 +11,14 @@ public class SpawnManagerFarmland : MonoBehaviour
     [SerializeField] private LevelSettings[] soLevelSettings;
     private LevelSettings levelSettings;
 
-    private System.Collections.Generic.List<int> roadIndexes;
+    private List<int> roadIndexes;
     private int currentRoad;
     private int nextRoad;
     private float begin;
 
     private GameObject[] obstaclePrefabs;
     private GameObject[] obstacles;
-    private System.Collections.Generic.List<GameObject> levelObstacles;
+    private List<GameObject> levelObstacles;
     private GameObject[] obstaclesCollect;
     private GameObject[] obstaclesAvoid;
     private int currentObstacle;
@@ -197,7 +198,7 @@ public class SpawnManagerFarmland : MonoBehaviour
             additionalIndex = 2;
         }
         roads = new Roads[13];
-        roadIndexes = new System.Collections.Generic.List<int>();
+        roadIndexes = new List<int>();
 
         int roadPrefabIndex = 0;
         for (int i = 0; i < roads.Length; i++)
@@ -272,7 +273,7 @@ public class SpawnManagerFarmland : MonoBehaviour
             }
             
             int prefabCounter = 0;
-            levelObstacles = new System.Collections.Generic.List<GameObject>();
+            levelObstacles = new List<GameObject>();
 
             for (int i = prefabCounter * obstacles.Length; i < obstacles.Length + (prefabCounter) * obstacles.Length; i++)
             {
@@ -292,7 +293,7 @@ public class SpawnManagerFarmland : MonoBehaviour
             obstacles = new GameObject[10];
             int prefabIndex = 0;
             int count = 0;
-            levelObstacles = new System.Collections.Generic.List<GameObject>();
+            levelObstacles = new List<GameObject>();
             for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
             {
                 levelObstacles.Insert(i, Instantiate(obstaclePrefabs[prefabIndex], new Vector3(0f, 20f, 0f), Quaternion.identity));

@@ -1,4 +1,5 @@
 using System.Collections;
+using System.Collections.Generic;
 using UnityEngine;
 
 public class SpawnManagerRally : MonoBehaviour
@@ -7,10 +8,10 @@ public class SpawnManagerRally : MonoBehaviour
     private const float commonObstaclesBound = 14f;
     private GameObject[] roadPrefabs;
     private Roads[] roads;
-    private System.Collections.Generic.List<int> roadIndexes;
+    private List<int> roadIndexes;
     private GameObject[] obstaclePrefabs;
     private GameObject[] obstacles;
-    private System.Collections.Generic.List<GameObject> levelObstacles;
+    private List<GameObject> levelObstacles;
     private GameObject[] obstaclesCollect;
     private GameObject[] obstaclesAvoid;
     private Vector3 carSpawnPosition = new Vector3(-11, 0.53f, 0);
@@ -160,7 +161,7 @@ public class SpawnManagerRally : MonoBehaviour
         roads = new Roads[13 * roadPrefabs.Length];
 
 
-        roadIndexes = new System.Collections.Generic.List<int>();
+        roadIndexes = new List<int>();
 
         int prefabIndex = 0;
 
@@ -221,7 +222,7 @@ public class SpawnManagerRally : MonoBehaviour
                 obstacles = new GameObject[5];
             }
             
-            levelObstacles = new System.Collections.Generic.List<GameObject>();
+            levelObstacles = new List<GameObject>();
             
             for (int i = 0; i < obstaclePrefabs.Length; i++)
             {
@@ -250,7 +251,7 @@ public class SpawnManagerRally : MonoBehaviour
 
             int prefabIndex = 0;
             int count = 0;
-            levelObstacles = new System.Collections.Generic.List<GameObject>();
+            levelObstacles = new List<GameObject>();
 
             for (int i = 0; i < obstaclesCollect.Length + obstaclesAvoid.Length; i++)
             {
