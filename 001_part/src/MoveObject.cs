@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 [Serializable]
-public partial class Move : UnityEngine.MonoBehaviour
+public partial class Move : MonoBehaviour
 {
 	public Move()
 	{
